@@ -686,6 +686,9 @@ namespace ComsLibrary
                 //           registered at this port name is offered to the user instead,
                 //           and its count of attached devices is incremented.
                 PortInstance pn = GetInstance(Port);
+                // No connection holds this port, so the connect has failed.
+                if (pn.ConObject == null)
+                    return null;
                 // Here the event carries true and the already registered connection. For example,
                 // a second object opening COM3 while the first holds it gets the first object
                 // back, and that entry's count goes from 1 to 2.
@@ -893,7 +896,9 @@ namespace ComsLibrary
                             InboxMessages.Enqueue(MessageBit);
                         OnMessageReceived(null);
                         Message = Message.Remove(0, (i + 1));
-                        i = 0;
+                        // The outer i++ takes -1 to 0, so the scan restarts at the front.
+                        i = -1;
+                        break;
                     }
                 }
             }

@@ -17,6 +17,7 @@ using System.Text.RegularExpressions;
 using System.ComponentModel;
 
 //Bluetooth library
+using InTheHand.Net;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 
@@ -721,8 +722,10 @@ namespace ComsLibrary
 
                         connection.Message = connection.Message.Remove(0, x + 1);
 
-                        // Scanning restarts at the front of the shortened string after each cut.
-                        x = 0;//reset x
+                        // Scanning restarts at the front of the shortened string after each cut:
+                        // the outer x++ takes -1 to 0.
+                        x = -1;//reset x
+                        break;
                     }
                 }
             }

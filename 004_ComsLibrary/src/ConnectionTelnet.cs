@@ -128,7 +128,7 @@ namespace ComsLibrary
             {
                 string Address = instance.ConObject.CurrentAddress;
 
-                Addresses.Add(Address, Address);
+                Addresses[Address] = Address;
             }
             SearchingForAddresses = false;
 
@@ -187,8 +187,9 @@ namespace ComsLibrary
                     _socketArgs.RemoteEndPoint = remoteEndPoint;
                     _socketArgs.UserToken = _socket;
 
-                    //attempt to connect
-                    _socket.ConnectAsync(_socketArgs);
+                    //attempt to connect; false means it completed at once and Completed will not fire
+                    if (!_socket.ConnectAsync(_socketArgs))
+                        AsyncConnectFinished(_socket, _socketArgs);
 
                     // Returns immediately, before the connection is established, so callers must
                     // wait for the connect-finished event or check IsConnected. The registry
@@ -324,7 +325,8 @@ namespace ComsLibrary
 
                     for (int i = 0; i < Msg.Length; i++)
                     {
-                        InboxBytes.Dequeue();
+                        if (InboxBytes.Count > 0)
+                            InboxBytes.Dequeue();
                     }
 
                     if (InboxMessages.Count == 0)
@@ -601,8 +603,8 @@ namespace ComsLibrary
                 //check if we got an EOM char
                 char[] endMessageChars = MessageDelimiters;
                 // Trace for Message "OK\r\n": '\r' at x=2 matches, so "OK\r" is queued and Message
-                // becomes "\n". x is then reset to 0, the remaining delimiter '\n' matches
-                // Message[0], "\n" is queued as a second message, and Message is left empty.
+                // becomes "\n". The scan then restarts at x=0, where '\n' matches, "\n" is queued
+                // as a second message, and Message is left empty.
                 for (int x = 0; x < Message.Length; x++)
                 {
                     for (int y = 0; y < endMessageChars.Length; y++)
@@ -625,9 +627,10 @@ namespace ComsLibrary
                             // up to it is cut from the accumulator.
                             Message = Message.Remove(0, x + 1);
 
-                            // Scanning restarts at the front of the shortened string; the outer
-                            // x++ takes effect only after the inner loop finishes.
-                            x = 0;//reset x
+                            // Scanning restarts at the front of the shortened string: the outer
+                            // x++ takes -1 to 0.
+                            x = -1;//reset x
+                            break;
                         }
                     }
                 }
