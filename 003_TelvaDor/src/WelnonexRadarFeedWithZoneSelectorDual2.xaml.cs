@@ -11,8 +11,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using SylaLix.CustomTypes;
 using TelvaDor;
-using TelvaDor.CustomTypes;
 
 namespace TelvaDor
 {

@@ -24,21 +24,21 @@ namespace Livewire318.Converters
             {
                 switch (direction.Value)
                 {
-                    case Direction.Directions.Advancing: return WelnonexDirectionSelector.Directions.Forward;
-                    case Direction.Directions.Receding: return WelnonexDirectionSelector.Directions.Backward;
-                    case Direction.Directions.Bidirectional: return WelnonexDirectionSelector.Directions.Both;
-                    // NoDirection and any value not listed map to None.
-                    default: return WelnonexDirectionSelector.Directions.None;
+                    case Direction.Directions.Advancing: return WelnonexDirectionSelector.Directions.Approaching;
+                    case Direction.Directions.Receding: return WelnonexDirectionSelector.Directions.Receding;
+                    case Direction.Directions.Bidirectional: return WelnonexDirectionSelector.Directions.BiDirection;
+                    // NoDirection and any value not listed map to the selector's NoDirection.
+                    default: return WelnonexDirectionSelector.Directions.NoDirection;
                 }
             }
             else
             {
                 switch (direction.Value)
                 {
-                    case Direction.Directions.Advancing: return WelnonexDirectionSelectorVert.Directions.Forward;
-                    case Direction.Directions.Receding: return WelnonexDirectionSelectorVert.Directions.Backward;
-                    case Direction.Directions.Bidirectional: return WelnonexDirectionSelectorVert.Directions.Both;
-                    default: return WelnonexDirectionSelectorVert.Directions.None;
+                    case Direction.Directions.Advancing: return WelnonexDirectionSelectorVert.Directions.Approaching;
+                    case Direction.Directions.Receding: return WelnonexDirectionSelectorVert.Directions.Receding;
+                    case Direction.Directions.Bidirectional: return WelnonexDirectionSelectorVert.Directions.BiDirection;
+                    default: return WelnonexDirectionSelectorVert.Directions.NoDirection;
                 }
             }
         }
@@ -51,10 +51,10 @@ namespace Livewire318.Converters
             {
                 switch ((WelnonexDirectionSelector.Directions)value)
                 {
-                    case WelnonexDirectionSelector.Directions.Forward: return new Direction(Direction.Directions.Advancing);
-                    case WelnonexDirectionSelector.Directions.Backward: return new Direction(Direction.Directions.Receding);
-                    case WelnonexDirectionSelector.Directions.Both: return new Direction(Direction.Directions.Bidirectional);
-                    // None and any unlisted value become NoDirection, so a round trip always
+                    case WelnonexDirectionSelector.Directions.Approaching: return new Direction(Direction.Directions.Advancing);
+                    case WelnonexDirectionSelector.Directions.Receding: return new Direction(Direction.Directions.Receding);
+                    case WelnonexDirectionSelector.Directions.BiDirection: return new Direction(Direction.Directions.Bidirectional);
+                    // NoDirection and any unlisted value become NoDirection, so a round trip always
                     // yields a new Direction instance and never null.
                     default: return new Direction(Direction.Directions.NoDirection);
                 }
@@ -65,9 +65,9 @@ namespace Livewire318.Converters
                 // value must be a vertical selector enum.
                 switch ((WelnonexDirectionSelectorVert.Directions)value)
                 {
-                    case WelnonexDirectionSelectorVert.Directions.Forward: return new Direction(Direction.Directions.Advancing);
-                    case WelnonexDirectionSelectorVert.Directions.Backward: return new Direction(Direction.Directions.Receding);
-                    case WelnonexDirectionSelectorVert.Directions.Both: return new Direction(Direction.Directions.Bidirectional);
+                    case WelnonexDirectionSelectorVert.Directions.Approaching: return new Direction(Direction.Directions.Advancing);
+                    case WelnonexDirectionSelectorVert.Directions.Receding: return new Direction(Direction.Directions.Receding);
+                    case WelnonexDirectionSelectorVert.Directions.BiDirection: return new Direction(Direction.Directions.Bidirectional);
                     default: return new Direction(Direction.Directions.NoDirection);
                 }
             }

@@ -15,7 +15,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using TelvaDor.CustomTypes;
+using SylaLix.CustomTypes;
 
 using Livewire318.Base;
 using Livewire318.CustomTypes;

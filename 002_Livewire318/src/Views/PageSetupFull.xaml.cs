@@ -272,23 +272,23 @@ namespace Livewire318.Views
                 // setting the direction and also which directions they offer.
                 switch (directionSelectorInputFilter.Direction)
                 {
-                    case CymeNo.WelnonexDirectionSelectorVert.Directions.Away:
-                        directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Away;
+                    case CymeNo.WelnonexDirectionSelectorVert.Directions.Receding:
+                        directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Receding;
                         directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.TowardsAway;
-                        directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Away;
+                        directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Receding;
                         directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.TowardsAway;
                         break;
-                    case CymeNo.WelnonexDirectionSelectorVert.Directions.Toward:
-                        directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Toward;
+                    case CymeNo.WelnonexDirectionSelectorVert.Directions.Approaching:
+                        directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Approaching;
                         directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Towards;
-                        directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Toward;
+                        directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Approaching;
                         directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Towards;
                         break;
                     // Any other input filter direction sets Both, with availability Away.
                     default:
-                        directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Both;
+                        directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.BiDirection;
                         directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Away;
-                        directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Both;
+                        directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.BiDirection;
                         directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Away;
                         break;
                 }

@@ -1,0 +1,50 @@
+/*
+ * A plain busy indicator: an arc that turns round a ring. It is started when it loads, so a spinner
+ * that is only shown and hidden by its container turns whenever it can be seen. Stop halts it and
+ * collapses it; Start shows it and sets it turning again.
+ */
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+
+namespace WelnonexSpinner
+{
+    /// <summary>
+    /// Interaction logic for Spinner.xaml
+    /// </summary>
+    public partial class Spinner : UserControl
+    {
+        /// <summary>
+        /// False once Stop has run, so loading a stopped spinner leaves it stopped.
+        /// </summary>
+        private bool Started = true;
+
+        public Spinner()
+        {
+            InitializeComponent();
+        }
+
+        public void Start()
+        {
+            Started = true;
+            Visibility = Visibility.Visible;
+            // One turn a second, for as long as it runs.
+            rotationSpinner.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(0, 360, TimeSpan.FromSeconds(1)) { RepeatBehavior = RepeatBehavior.Forever });
+        }
+
+        public void Stop()
+        {
+            Started = false;
+            rotationSpinner.BeginAnimation(RotateTransform.AngleProperty, null);
+            Visibility = Visibility.Collapsed;
+        }
+
+        private void SpinnerControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (Started)
+                Start();
+        }
+    }
+}
