@@ -10,6 +10,11 @@ namespace Livewire318.Base
 
     internal class NativeMethods
     {
+        /// <summary>
+        /// BitBlt's raster operation that copies the source rectangle as it is.
+        /// </summary>
+        public const int SRCCOPY = 0x00CC0020;
+
         [DllImport("user32.dll")]
         public static extern System.IntPtr GetDesktopWindow();
 

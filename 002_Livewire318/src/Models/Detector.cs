@@ -11,7 +11,7 @@
  */
 using System;
 using System.Collections.Generic;
-using ComsLibrary.Connection;
+using static ComsLibrary.Connection;
 using Livewire318.Base;
 using System.Configuration;
 using Livewire318.CustomTypes;
@@ -1850,7 +1850,7 @@ namespace Livewire318.Models
             // unit letter, 7 the range and 8 the power. A and X mean advancing and R and Y
             // receding; M is mph and K is kph.
             string[] MessageArray = Message.Split(StandardCommandDelimiters);
-            if (MessageArray.Length >= 8)
+            if (MessageArray.Length >= 9)
             {
                 try
                 {

@@ -9,7 +9,7 @@
  * handler resets the flags and records UploadResult.
  */
 using ComsLibrary;
-using ComsLibrary.Connection;
+using static ComsLibrary.Connection;
 using Ionic.Zip;
 using Livewire318.Base;
 using Livewire318.CustomTypes;

@@ -1306,7 +1306,7 @@ namespace Livewire318.ViewModels
             {
                 Detector.DeviceValidity UnitValidity = DetectorHandler.CheckDetectorDetails();
 
-                if (UnitValidity == Detector.DeviceValidity.Passed)
+                if (UnitValidity == Detector.DeviceValidity.Valid)
                 {
                     ConnectedTo318 = true;
                     dictConnectionTry.Remove(DetectorHandler.ConnectedClient.Address);
@@ -1338,7 +1338,7 @@ namespace Livewire318.ViewModels
 
                         if (ConnectedTo318)
                         {
-                            if (DetectorHandler.CheckDetectorDetails() != Detector.DeviceValidity.Passed)
+                            if (DetectorHandler.CheckDetectorDetails() != Detector.DeviceValidity.Valid)
                             {
                                 Alert CorruptNotifier = new Alert("Please contact Northbeam", "Parameters restored to factory defaults, though unit failing validity check. Please contact Northbeam.");
                                 Mediator.Instance.SendMessage("MessageBox Window", CorruptNotifier);
@@ -1908,10 +1908,6 @@ namespace Livewire318.ViewModels
                     {
                         DetectorHandler.DownloadOptoParameters(2, DetectorHandler.CurrentSettings.SpeedUnit);
                     }
-                    DetectorHandler.CurrentSettings.Output1.LST = SpeedConverter.ConvertToKph(DetectorHandler.CurrentSettings.Output1.LST);
-                    DetectorHandler.CurrentSettings.Output1.HST = SpeedConverter.ConvertToKph(DetectorHandler.CurrentSettings.Output1.HST);
-                    DetectorHandler.CurrentSettings.Output2.LST = SpeedConverter.ConvertToKph(DetectorHandler.CurrentSettings.Output2.LST);
-                    DetectorHandler.CurrentSettings.Output2.HST = SpeedConverter.ConvertToKph(DetectorHandler.CurrentSettings.Output2.HST);
                     InterfaceSettings.Output1.LST = SpeedConverter.ConvertToKph(InterfaceSettings.Output1.LST);
                     InterfaceSettings.Output1.HST = SpeedConverter.ConvertToKph(InterfaceSettings.Output1.HST);
                     InterfaceSettings.Output2.LST = SpeedConverter.ConvertToKph(InterfaceSettings.Output2.LST);
@@ -1928,10 +1924,6 @@ namespace Livewire318.ViewModels
                     {
                         DetectorHandler.DownloadOptoParameters(2, DetectorHandler.CurrentSettings.SpeedUnit);
                     }
-                    DetectorHandler.CurrentSettings.Output1.LST = SpeedConverter.ConvertToMph(DetectorHandler.CurrentSettings.Output1.LST);
-                    DetectorHandler.CurrentSettings.Output1.HST = SpeedConverter.ConvertToMph(DetectorHandler.CurrentSettings.Output1.HST);
-                    DetectorHandler.CurrentSettings.Output2.LST = SpeedConverter.ConvertToMph(DetectorHandler.CurrentSettings.Output2.LST);
-                    DetectorHandler.CurrentSettings.Output2.HST = SpeedConverter.ConvertToMph(DetectorHandler.CurrentSettings.Output2.HST);
                     InterfaceSettings.Output1.LST = SpeedConverter.ConvertToMph(InterfaceSettings.Output1.LST);
                     InterfaceSettings.Output1.HST = SpeedConverter.ConvertToMph(InterfaceSettings.Output1.HST);
                     InterfaceSettings.Output2.LST = SpeedConverter.ConvertToMph(InterfaceSettings.Output2.LST);

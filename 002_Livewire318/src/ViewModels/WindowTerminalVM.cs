@@ -6,7 +6,7 @@
  * and then requests verbose output on another worker, so closing depends on setup having finished.
  */
 using ComsLibrary;
-using ComsLibrary.Connection;
+using static ComsLibrary.Connection;
 using Livewire318.Base;
 using Livewire318.CustomTypes;
 using Livewire318.Models;

@@ -2,7 +2,7 @@
  * Dialog that lets the user pick a firmware zip and passes its path to the view model, which runs
  * the upload for the given detector. The view model is created before InitializeComponent, so the
  * markup's bindings find it when they first resolve. Closing is refused while an upload runs.
- * Otherwise the dialog result tells the caller whether the upload ended in SUCCESS.
+ * Otherwise the dialog result tells the caller whether the upload succeeded.
  */
 using Livewire318.Models;
 using Livewire318.ViewModels;
@@ -57,9 +57,9 @@ namespace Livewire318.Views
             }
             else
             {
-                // Any status other than SUCCESS, including an upload that never started, gives
+                // Any result other than Succeeded, including an upload that never started, gives
                 // false to the caller of ShowDialog.
-                if (VM.UploadResult == Status.SUCCESS)
+                if (VM.UploadResult == WindowFirmwareUploaderVM.UploadResults.Succeeded)
                     DialogResult = true;
                 else
                     DialogResult = false;

@@ -154,7 +154,7 @@ namespace Livewire318.Views
 
         private object ShowFirmwareWindow(object param)
         {
-            // Holds the nullable bool from ShowDialog, true only when the upload ended in SUCCESS.
+            // Holds the nullable bool from ShowDialog, true only when the upload succeeded.
             // The lambda below writes it so a caller on another thread gets the same result.
             object RetVal = null;
 
