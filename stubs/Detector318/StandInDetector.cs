@@ -129,8 +129,9 @@ namespace Detector318
                 {
                     client = Listener.AcceptTcpClient();
                 }
-                catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
+                catch (Exception e) when (e is SocketException || e is InvalidOperationException)
                 {
+                    // Stopped by Dispose.
                     return;
                 }
                 using (client)
