@@ -107,11 +107,11 @@ namespace Livewire318.Controls
             {
                 if ((SpeedUnits.Options)control.SpeedUnit.Value == SpeedUnits.Options.kph)
                 {
-                    control.buttonSpeedUnits.Content = "Change to km/h";
+                    control.buttonSpeedUnits.Content = "Change to mph";
                 }
                 else
                 {
-                    control.buttonSpeedUnits.Content = "Change to mph";
+                    control.buttonSpeedUnits.Content = "Change to km/h";
                 }
             }
         }
