@@ -1,7 +1,7 @@
 /*
- * A plain busy indicator: an arc that turns round a ring. It is started when it loads, so a spinner
- * that is only shown and hidden by its container turns whenever it can be seen. Stop halts it and
- * collapses it; Start shows it and sets it turning again.
+ * A plain busy indicator: an arc that turns round a ring. It starts turning when it loads, so a
+ * spinner that is only shown and hidden by a container or a binding turns whenever it can be seen.
+ * Stop halts it and collapses it; Start shows it and sets it turning again.
  */
 using System;
 using System.Windows;
@@ -28,23 +28,29 @@ namespace WelnonexSpinner
 
         public void Start()
         {
-            Started = true;
             Visibility = Visibility.Visible;
-            // One turn a second, for as long as it runs.
-            rotationSpinner.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(0, 360, TimeSpan.FromSeconds(1)) { RepeatBehavior = RepeatBehavior.Forever });
+            Turn(true);
         }
 
         public void Stop()
         {
-            Started = false;
-            rotationSpinner.BeginAnimation(RotateTransform.AngleProperty, null);
+            Turn(false);
             Visibility = Visibility.Collapsed;
         }
 
+        /// <summary>
+        /// Leaves the visibility alone, so a container or binding may still show and hide it.
+        /// </summary>
         private void SpinnerControl_Loaded(object sender, RoutedEventArgs e)
         {
-            if (Started)
-                Start();
+            Turn(Started);
+        }
+
+        private void Turn(bool on)
+        {
+            Started = on;
+            // One turn a second, for as long as it runs.
+            rotationSpinner.BeginAnimation(RotateTransform.AngleProperty, on ? new DoubleAnimation(0, 360, TimeSpan.FromSeconds(1)) { RepeatBehavior = RepeatBehavior.Forever } : null);
         }
     }
 }
