@@ -5,6 +5,10 @@ using Xunit;
 
 namespace Livewire318.Tests
 {
+    /// <summary>
+    /// Each link is ended from the far side, and closed here only once its receive thread has seen
+    /// that: closing it while that thread is still handling data races with the thread.
+    /// </summary>
     public class ConnectionTests
     {
         [Fact]
@@ -41,9 +45,9 @@ namespace Livewire318.Tests
                 string[] messages;
                 Assert.True(bluetooth.ReadMessages(out messages));
                 Assert.Equal(new[] { "#VER?318-00-002 APP MI-151-2\r", "#SU?K\r" }, messages);
-                bluetooth.Close();
-                Assert.False(bluetooth.IsConnected);
             }
+            Assert.True(Links.WaitFor(() => !bluetooth.IsConnected));
+            bluetooth.Close();
         }
 
         [Fact]
@@ -78,9 +82,9 @@ namespace Livewire318.Tests
                 string message = null;
                 Assert.True(Links.WaitFor(() => telnet.ReadMessage(out message)));
                 Assert.Equal("#SU?K\r", message);
-                telnet.Close();
-                Assert.False(telnet.IsConnected);
             }
+            Assert.True(Links.WaitFor(() => !telnet.IsConnected));
+            telnet.Close();
         }
 
         [Fact]
@@ -103,8 +107,9 @@ namespace Livewire318.Tests
                     string[] messages;
                     connection.ReadMessages(out messages);
                     Assert.Equal(new[] { "OK\r", "\n", "A\n", "\n", "B\r", "CD\r" }, messages);
-                    connection.Close();
                 }
+                Assert.True(Links.WaitFor(() => !connection.IsConnected));
+                connection.Close();
             }
         }
 
