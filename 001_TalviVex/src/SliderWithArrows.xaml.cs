@@ -343,8 +343,8 @@ namespace TalviVex
         /// </summary>
         public event RoutedEventHandler OnMouseEnter
         {
-            // Raised when the mouse enters any part of a slider element, not only its thumb. Its
-            // Source is the slider's x:Name, such as slider2, not the Value property name used by
+            // Raised when the mouse enters a slider's thumb, the only part of it that takes the mouse.
+            // Its Source is the slider's x:Name, such as slider2, not the Value property name used by
             // OnValueChanged.
             add { AddHandler(OnMouseEnterEvent, value); }
             remove { RemoveHandler(OnMouseEnterEvent, value); }

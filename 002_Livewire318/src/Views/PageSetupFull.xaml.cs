@@ -274,9 +274,9 @@ namespace Livewire318.Views
                 {
                     case CymeNo.WelnonexDirectionSelectorVert.Directions.Receding:
                         directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Receding;
-                        directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.TowardsAway;
+                        directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Away;
                         directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Receding;
-                        directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.TowardsAway;
+                        directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Away;
                         break;
                     case CymeNo.WelnonexDirectionSelectorVert.Directions.Approaching:
                         directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.Approaching;
@@ -284,12 +284,12 @@ namespace Livewire318.Views
                         directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.Approaching;
                         directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Towards;
                         break;
-                    // Any other input filter direction sets Both, with availability Away.
+                    // Any other input filter direction sets Both, with all three directions available.
                     default:
                         directionSelectorConfig1.Direction = CymeNo.WelnonexDirectionSelector.Directions.BiDirection;
-                        directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Away;
+                        directionSelectorConfig1.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.TowardsAway;
                         directionSelectorConfig2.Direction = CymeNo.WelnonexDirectionSelector.Directions.BiDirection;
-                        directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.Away;
+                        directionSelectorConfig2.DirectionAvailability = CymeNo.WelnonexDirectionSelector.DirectionAvailabilities.TowardsAway;
                         break;
                 }
 
