@@ -294,6 +294,14 @@ namespace Livewire318.Views
                 }
 
             }
+
+            // As on the Lite page, only a change on the shown page uploads the filter; settings
+            // bound in before the page has loaded, such as at connect, are not sent back.
+            if (this.IsLoaded)
+            {
+                Livewire318.ViewModels.WindowMainVM vm = (Livewire318.ViewModels.WindowMainVM)this.DataContext;
+                vm.DirectionFilterCommand.Execute(null);
+            }
         }
 
         //SLIDER MOUSEENTER AND LEAVE-----------------------------
