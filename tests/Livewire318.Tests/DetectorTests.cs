@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.ExceptionServices;
 using Detector318;
 using Livewire318.CustomTypes;
@@ -134,7 +135,11 @@ namespace Livewire318.Tests
                 settings.Output2.HeartInterval = 60;
                 settings.Output2.HeartDuration = 5;
 
+                // Numbers go out with a decimal point on a machine that writes a decimal comma.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 Assert.True(detector.UploadOutputParameters(settings));
+                CultureInfo.CurrentCulture = culture;
                 Assert.True(detector.UploadNotesParameter("Line 1\r\nLine 2"));
                 Assert.True(detector.UploadAngleParameter(12));
                 Assert.True(detector.UploadDirectionParameter(new Direction(Direction.Directions.Receding)));
@@ -205,12 +210,12 @@ namespace Livewire318.Tests
         [Fact]
         public void TargetsOutputStatesAndHeartbeatsBecomeEventsAndAShortTargetIsDropped()
         {
-            bool shortTargetOverran = false;
+            bool targetParseThrew = false;
             EventHandler<FirstChanceExceptionEventArgs> watch = (s, e) =>
             {
                 // The handler runs on the throwing thread, whose stack shows where it was thrown.
-                if (e.Exception is IndexOutOfRangeException && Environment.StackTrace.Contains("Detector.ParseTargetMessage"))
-                    shortTargetOverran = true;
+                if ((e.Exception is IndexOutOfRangeException || e.Exception is NullReferenceException) && Environment.StackTrace.Contains("Detector.ParseTargetMessage"))
+                    targetParseThrew = true;
             };
             AppDomain.CurrentDomain.FirstChanceException += watch;
             using (StandInDetector unit = Unit())
@@ -218,9 +223,14 @@ namespace Livewire318.Tests
                 Detector detector = Connect(unit);
                 Target target = null;
                 bool outputChanged = false, heartbeat = false;
+                detector.HeartBeatPulseReceived += () => heartbeat = true;
+                // A target that no one listens for yet is passed over.
+                unit.Send("02,1,0,0,A,45.0,K,35.0,-62.5");
+                unit.Send("HB,10");
+                Assert.True(Links.WaitFor(() => heartbeat));
+                heartbeat = false;
                 detector.TargetMessageReceiver += (s, e) => target = (Target)s;
                 detector.OptoMessageReceiver += (s, e) => outputChanged = true;
-                detector.HeartBeatPulseReceived += () => heartbeat = true;
 
                 // Cut at its LF, this target lacks the power field and holds eight tokens.
                 unit.Send("02,1,0,0,A,45.0,K,35.0\n");
@@ -240,7 +250,7 @@ namespace Livewire318.Tests
                 Assert.True(Links.WaitFor(() => heartbeat));
             }
             AppDomain.CurrentDomain.FirstChanceException -= watch;
-            Assert.False(shortTargetOverran);
+            Assert.False(targetParseThrew);
         }
     }
 

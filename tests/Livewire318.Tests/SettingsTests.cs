@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Livewire318.CustomTypes;
 using Xunit;
@@ -26,8 +27,14 @@ namespace Livewire318.Tests
             MemoryStream file = new MemoryStream();
             new BinaryFormatter().Serialize(file, settings);
             file.Position = 0;
-            DetectorSettingsAll imported = (DetectorSettingsAll)new BinaryFormatter().Deserialize(file);
+            DetectorSettingsAll imported = (DetectorSettingsAll)new BinaryFormatter { Binder = new SettingsFileBinder() }.Deserialize(file);
             Assert.Equal(settings, imported);
+
+            // A file that holds anything but settings is refused before it is built.
+            MemoryStream other = new MemoryStream();
+            new BinaryFormatter().Serialize(other, new System.Collections.Generic.List<string> { "Pole 7" });
+            other.Position = 0;
+            Assert.Throws<SerializationException>(() => new BinaryFormatter { Binder = new SettingsFileBinder() }.Deserialize(other));
 
             DetectorSettingsAll copy = imported.Clone();
             Assert.Equal(settings, copy);

@@ -1,6 +1,6 @@
 /*
  * Declares P/Invoke entry points in user32 and gdi32 for getting the desktop and foreground window
- * handles, getting a window's device context, and copying pixels between device contexts with
+ * handles, getting and releasing a window's device context, and copying pixels between device contexts with
  * BitBlt.
  */
 using System.Runtime.InteropServices;
@@ -20,6 +20,9 @@ namespace Livewire318.Base
 
         [DllImport("user32.dll")]
         public static extern System.IntPtr GetWindowDC(System.IntPtr hwnd);
+
+        [DllImport("user32.dll")]
+        public static extern int ReleaseDC(System.IntPtr hwnd, System.IntPtr hdc);
 
         /// <summary>
         /// ExactSpelling makes the runtime bind to this exact export name, without trying ANSI or

@@ -24,8 +24,8 @@ namespace Livewire318.Controls
         //Declare Controls
         private Grid RadarGraphic;
         /// <summary>
-        /// These are filled in by the Loaded handlers below, and UpdateDisplay and OnAngleChanged
-        /// expect them to be set by the time they run.
+        /// These are filled in by the Loaded handlers below, in document order, so the slider comes
+        /// last. OnAngleChanged leaves the display to Slider_Loaded until then.
         /// </summary>
         private TextBlock textBlockAngle;
         private Slider sliderAngle;
@@ -83,6 +83,8 @@ namespace Livewire318.Controls
         private void Slider_Loaded(object sender, RoutedEventArgs e)
         {
             sliderAngle = (Slider)sender;
+            // An Angle set before loading moves the slider now, which redraws the display.
+            sliderAngle.Value = Angle;
         }
 
         #endregion
@@ -100,6 +102,10 @@ namespace Livewire318.Controls
 
             //Update the Angle member
             uc.DisplayAngle = uc.Angle;
+            if (uc.sliderAngle == null)
+            {
+                return;
+            }
             uc.sliderAngle.Value = uc.Angle;
 
             //Update the Graphic Display Slider Control

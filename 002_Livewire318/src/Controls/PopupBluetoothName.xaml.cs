@@ -129,9 +129,9 @@ namespace Livewire318.Controls
 
         private void UpdateDisplay()
         {
-            // The IsLoaded guard keeps the text fields from being written before load; values set
+            // The text parts load after this control, so their fields are tested; values set
             // earlier are applied on the next show.
-            if (IsLoaded)
+            if (textBlockPrefix != null && textBoxSuffix != null)
             {
                 textBlockPrefix.Text = Prefix;
                 textBoxSuffix.Text = Suffix;

@@ -136,7 +136,8 @@ namespace Livewire318.Controls
         {
             if (textBoxNotes.Selection.IsEmpty)
             { 
-                TrimText();
+                // The pasted text is inserted after this event, so the trim runs once it is in.
+                Dispatcher.BeginInvoke(new Action(TrimText));
             }
 
             // The pasting event is marked handled whether or not any trimming happened.
@@ -146,12 +147,14 @@ namespace Livewire318.Controls
         private void TrimText()
         {
             TextRange tr = new TextRange(textBoxNotes.Document.ContentStart, textBoxNotes.Document.ContentEnd);
+            // The range ends with the last paragraph's line break, which is not counted.
+            string text = tr.Text.TrimEnd(new Char[] { '\r', '\n' });
 
             // For example, a 70-character text is cut to its first 63 characters and the caret
             // moves to the end, while a 63-character text is left unchanged.
-            if (tr.Text.Length >= CharacterLimit)
+            if (text.Length >= CharacterLimit)
             {
-                tr.Text = tr.Text.Remove(CharacterLimit - 1);
+                tr.Text = text.Remove(CharacterLimit - 1);
                 textBoxNotes.CaretPosition = textBoxNotes.Document.ContentEnd;
             }
         }

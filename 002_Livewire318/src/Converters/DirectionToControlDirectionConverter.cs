@@ -1,7 +1,8 @@
 /*
  * Converts between the stored Direction value and the direction enums of the horizontal and
  * vertical selector controls, in both binding directions. The target type decides which selector
- * enum is produced or read, so one converter instance can serve both controls.
+ * enum is produced, and the value's type which one is read, so one converter instance can serve
+ * both controls.
  */
 using System;
 using System.Windows.Data;
@@ -45,9 +46,9 @@ namespace Livewire318.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Chooses which selector enum to read the incoming value as, with the same test as
-            // Convert.
-            if (targetType.DeclaringType == typeof(WelnonexDirectionSelector))
+            // The target type here is Direction, so the incoming value's own type tells which
+            // selector sent it.
+            if (value is WelnonexDirectionSelector.Directions)
             {
                 switch ((WelnonexDirectionSelector.Directions)value)
                 {
@@ -61,7 +62,7 @@ namespace Livewire318.Converters
             }
             else
             {
-                // Every target that is not the horizontal selector's enum ends up here, so the
+                // Every value that is not the horizontal selector's enum ends up here, so the
                 // value must be a vertical selector enum.
                 switch ((WelnonexDirectionSelectorVert.Directions)value)
                 {

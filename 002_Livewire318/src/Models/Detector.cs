@@ -684,12 +684,13 @@ namespace Livewire318.Models
                 Direction ParsedDirection = ParseDirection(ResponseString, 0);
 
                 // When the detector reports N, Bidirectional is uploaded. If that upload is
-                // acknowledged, the cache is then set to the parsed value, replacing what
-                // UploadDirectionParameter stored; if not, the method returns false.
+                // acknowledged, the cache holds Bidirectional, as the detector now does; if not,
+                // the method returns false.
                 if (ParsedDirection.Value == Direction.Directions.NoDirection)
                 {
                     //if detector is in "None" mode then set it to Bidirectional
-                    if (UploadDirectionParameter(new Direction(Direction.Directions.Bidirectional)))
+                    ParsedDirection = new Direction(Direction.Directions.Bidirectional);
+                    if (UploadDirectionParameter(ParsedDirection))
                     {
                         _CurrentSettings.DirectionFilter = ParsedDirection;
                         return true;
@@ -909,6 +910,7 @@ namespace Livewire318.Models
                 {
                     _CurrentSettings.RadarChannelSelection = new RadarChannel(RadarChannel.RadarChannels.Channel2);
                 }
+                return true;
             }
             return false;
         }
@@ -1291,10 +1293,10 @@ namespace Livewire318.Models
 
         public bool UploadOptoParameters(DetectorSettingsOpto OutputSettings, SpeedUnits CurrentSpeedUnit)
         {
-            // Example for output 1 in kph, on a culture that uses a point as decimal separator:
-            // vehicle mode, advancing, hold time 2500 ms, ZoneEnd 10, ZoneStart 40, thresholds 20
-            // and 80, sensitivity 5 and, on issue 2 or later, minimum 2. This gives
-            // *OPTO1=DETECTION,A,2.5,10,40,20.0,80.0,5,2.
+            // Numbers are written in en-US form whatever the thread's culture, with a point as
+            // decimal separator. Example for output 1 in kph: vehicle mode, advancing, hold time
+            // 2500 ms, ZoneEnd 10, ZoneStart 40, thresholds 20 and 80, sensitivity 5 and, on issue
+            // 2 or later, minimum 2. This gives *OPTO1=DETECTION,A,2.5,10,40,20.0,80.0,5,2.
             string RootCommand = "*OPTO" + OutputSettings.OptoNumber + "=";
 
             string Argument = string.Empty;
@@ -1327,7 +1329,7 @@ namespace Livewire318.Models
                     Argument += ",";
                     // Milliseconds are turned back into seconds: 2500 becomes 2.5 and 10000
                     // becomes 10.
-                    Argument += (double)(OutputSettings.HoldTime / 1000d);   //S3
+                    Argument += (OutputSettings.HoldTime / 1000d).ToString(CultureInfo.GetCultureInfo("en-US"));   //S3
                     Argument += ",";
                     Argument += OutputSettings.ZoneEnd;                      //S4
                     Argument += ",";
@@ -1339,16 +1341,16 @@ namespace Livewire318.Models
                     if (CurrentSpeedUnit.Value == SpeedUnits.Options.mph)
                     {
                         //convert mph to kph
-                        Argument += SpeedConverter.ConvertToKph(OutputSettings.LST).ToString("#.#");
+                        Argument += SpeedConverter.ConvertToKph(OutputSettings.LST).ToString("#.#", CultureInfo.GetCultureInfo("en-US"));
                         Argument += ",";
-                        Argument += SpeedConverter.ConvertToKph(OutputSettings.HST).ToString("#.#");
+                        Argument += SpeedConverter.ConvertToKph(OutputSettings.HST).ToString("#.#", CultureInfo.GetCultureInfo("en-US"));
                         Argument += ",";
                     }
                     else
                     {
-                        Argument += OutputSettings.LST.ToString("N1");
+                        Argument += OutputSettings.LST.ToString("N1", CultureInfo.GetCultureInfo("en-US"));
                         Argument += ",";
-                        Argument += OutputSettings.HST.ToString("N1");
+                        Argument += OutputSettings.HST.ToString("N1", CultureInfo.GetCultureInfo("en-US"));
                         Argument += ",";
                     }                                                   //S6 and S7
                     Argument += OutputSettings.SensitivityMax;          //S8
@@ -1901,7 +1903,8 @@ namespace Livewire318.Models
                                         TargetObject.Power = TargetPower;
                                         // The Target is passed as the sender with null event
                                         // arguments; it is not added to Targets.
-                                        TargetMessageReceiver(TargetObject, null);
+                                        if (TargetMessageReceiver != null)
+                                            TargetMessageReceiver(TargetObject, null);
                                     }
                                     else
                                         throw new FormatException(String.Format("Invalid power in target message:\r{0}", Message));

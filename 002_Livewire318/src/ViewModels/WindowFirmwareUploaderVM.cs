@@ -1,7 +1,7 @@
 /*
  * Finds and checks firmware packages, then drives a detector through an update. At construction,
- * and whenever a package is chosen, ExtractAndVerifyFirmware unpacks a zip into a shared temp
- * folder. It searches the package's text files for the unit's version family to derive
+ * and whenever a package is chosen, ExtractAndVerifyFirmware unpacks a zip into a temp folder
+ * of its own. It searches the package's text files for the unit's version family to derive
  * FirmwareVersionNew, and records the first .welnonex file as FirmwareFilePath; CanUpload follows the
  * outcome. Starting an upload runs a BackgroundWorker that reboots, erases, streams the .welnonex file
  * line by line and boot-tests, each step only after the previous one succeeds. Log lines from the
@@ -273,10 +273,11 @@ namespace Livewire318.ViewModels
                     {
                     using (ZipFile zip = ZipFile.Read(ZipFilePath))
                     {
-                        // One fixed folder under the user's temp path is reused for every package.
-                        // It is deleted first so files from a previously checked package cannot be
-                        // mistaken for this one's.
-                        String ExtractPath = String.Format(@"{0}Firmware318", Path.GetTempPath());
+                        // Each package has its own folder under the user's temp path, so checking
+                        // another package leaves the files of one already verified in place. It
+                        // is deleted first so files from an earlier check cannot be mistaken for
+                        // this one's.
+                        String ExtractPath = String.Format(@"{0}Firmware318\{1}", Path.GetTempPath(), Path.GetFileNameWithoutExtension(ZipFilePath));
 
                         if(Directory.Exists(ExtractPath))
                         {
@@ -463,7 +464,7 @@ namespace Livewire318.ViewModels
         /// <summary>
         /// Runs on the GUI thread that started the worker. The flags are reset whatever the
         /// outcome, so another upload can start after a failure; e.Result carries the bool set in
-        /// bwUpload_DoWork.
+        /// bwUpload_DoWork unless the worker threw, which counts as a failure.
         /// </summary>
         private void bwUpload_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -471,7 +472,8 @@ namespace Livewire318.ViewModels
             UploadInProgress = false;
             CanUpload = true;
 
-            if ((bool) e.Result)
+            // A worker that threw, e.g. on a missing firmware file, carries its error and no result.
+            if (e.Error == null && (bool) e.Result)
             {
                 UploadResult = UploadResults.Succeeded;
                 AddOutputMessage("Firmware Upload Complete", false);

@@ -1156,10 +1156,12 @@ namespace Livewire318.ViewModels
         {
             DetectorSettingsAll ImportClass;
 
-            Stream stream = File.Open((string)param, FileMode.Open);
-            BinaryFormatter bformatter = new BinaryFormatter();
-            ImportClass = (DetectorSettingsAll)bformatter.Deserialize(stream);
-            stream.Close();
+            using (Stream stream = File.Open((string)param, FileMode.Open))
+            {
+                BinaryFormatter bformatter = new BinaryFormatter();
+                bformatter.Binder = new SettingsFileBinder();
+                ImportClass = (DetectorSettingsAll)bformatter.Deserialize(stream);
+            }
             SetInterfaceSettings(ImportClass.Clone());
             StatusBarOutputText = "Settings Successfully Imported";
             
@@ -1195,6 +1197,11 @@ namespace Livewire318.ViewModels
 
             if (DetectorHandler.SetupBluetooth())
             {
+                // Each search runs again after a disconnect, so the handlers are taken off before
+                // they are added and each event reaches them once.
+                DetectorHandler.SearchDiscovery -= new ConnectionManager.ComsEventHandler(AttachedDetector_SearchDiscovery);
+                DetectorHandler.SearchComplete -= new ComsLibrary.Connection.ComsEventHandler(DetectorHandler_SearchComplete);
+                DetectorHandler.ConnectionComplete -= new ComsLibrary.Connection.ComsEventHandler(DetectorHandler_ConnectionComplete);
                 DetectorHandler.SearchDiscovery += new ConnectionManager.ComsEventHandler(AttachedDetector_SearchDiscovery);
                 DetectorHandler.SearchComplete += new ComsLibrary.Connection.ComsEventHandler(DetectorHandler_SearchComplete);
                 DetectorHandler.ConnectionComplete += new ComsLibrary.Connection.ComsEventHandler(DetectorHandler_ConnectionComplete);
@@ -1261,7 +1268,10 @@ namespace Livewire318.ViewModels
             {
                 if (!DetectorHandler.Clients.Contains(BluetoothClientList[i - 1]))
                 {
-                    BluetoothClientList.RemoveAt(i - 1);
+                    GuiThread.Invoke(() =>
+                    {
+                        BluetoothClientList.RemoveAt(i - 1);
+                    });
                 }
             }
         }

@@ -3,7 +3,8 @@
  * asks the unit for quiet output. Only when that finishes does it hook the raw-message event,
  * decouple the detector's normal message handling and start a one-second timer that trims the
  * shown lines. Typed commands go straight to SendCommand. The closing command undoes these steps
- * and then requests verbose output on another worker, so closing depends on setup having finished.
+ * and then requests verbose output on another worker; a close before setup has finished is carried
+ * out when it finishes.
  */
 using ComsLibrary;
 using static ComsLibrary.Connection;
@@ -40,6 +41,7 @@ namespace Livewire318.ViewModels
         /// </summary>
         ComsEventHandler RXevent;
         DispatcherTimer BufferTrimmer;
+        bool CloseRequested;
         #endregion
 
         #region Public Properties
@@ -134,6 +136,11 @@ namespace Livewire318.ViewModels
                 BufferTrimmer.Interval = new TimeSpan(0, 0, 0, 1);
                 BufferTrimmer.Tick += new EventHandler(BufferTrimmer_Tick);
                 BufferTrimmer.Start();
+
+                if (CloseRequested)
+                {
+                    ProcessWindowClosingCommand(null);
+                }
             };
 
             bw.RunWorkerAsync();
@@ -169,13 +176,19 @@ namespace Livewire318.ViewModels
             
         }
         /// <summary>
-        /// Relies on the setup worker having completed, since BufferTrimmer and RXevent are
-        /// assigned only in its completion handler. The timer is stopped, the detector flushed,
-        /// normal handling re-coupled and the handler detached, all before verbose mode is
+        /// BufferTrimmer and RXevent are assigned only in the setup worker's completion handler, so
+        /// a close before then is noted and run from there. The timer is stopped, the detector
+        /// flushed, normal handling re-coupled and the handler detached, all before verbose mode is
         /// requested.
         /// </summary>
         private void ProcessWindowClosingCommand(object param)
         {
+            if (BufferTrimmer == null)
+            {
+                CloseRequested = true;
+                return;
+            }
+
             //Enable target reporting again            
             BufferTrimmer.Stop();
             DetectorHandler.Flush();

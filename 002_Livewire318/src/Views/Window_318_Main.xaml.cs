@@ -249,15 +249,16 @@ namespace Livewire318.Views
         private void TakeScreenshot()
         {
             //Create a new bitmap.
-            var bmpScreenshot = new System.Drawing.Bitmap((int)ActualWidth, (int)ActualHeight);
+            using var bmpScreenshot = new System.Drawing.Bitmap((int)ActualWidth, (int)ActualHeight);
             // Create a graphics object from the bitmap.
-            var gfxScreenshot = System.Drawing.Graphics.FromImage(bmpScreenshot);
+            using var gfxScreenshot = System.Drawing.Graphics.FromImage(bmpScreenshot);
 
             // Take the screenshot from the upper left corner to the right bottom corner.
             IntPtr ptrFrom = gfxScreenshot.GetHdc();
             // GetWindowDC covers the whole window, including title bar and borders, so the copy
             // starts at the window's outer top-left corner.
-            IntPtr ptrTo   = NativeMethods.GetWindowDC(NativeMethods.GetForegroundWindow());
+            IntPtr hwndFrom = NativeMethods.GetForegroundWindow();
+            IntPtr ptrTo   = NativeMethods.GetWindowDC(hwndFrom);
             NativeMethods.BitBlt(ptrFrom, 
                                  0, 
                                  0,
@@ -267,6 +268,7 @@ namespace Livewire318.Views
                                  0, 
                                  0,
                                  NativeMethods.SRCCOPY);
+            NativeMethods.ReleaseDC(hwndFrom, ptrTo);
             // The device context must be released before GDI+ uses the bitmap again, as Save does
             // below.
             gfxScreenshot.ReleaseHdc(ptrFrom);
