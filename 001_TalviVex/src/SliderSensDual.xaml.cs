@@ -213,8 +213,8 @@ namespace TalviVex
         private void UpdateLowerUpperGUILimits()
         {
             // Both shaded widths are proportional to the track width. With ActualWidth 200,
-            // ValueMax 100, Value1 10 and Value2 20, the start gets 2 * (10 - 1 + 1) = 20 and the
-            // end gets 2 * (80 + 8) = 176.
+            // ValueMin 1, ValueMax 100, Value1 10 and Value2 20, the start gets 2 * (10 - 1 + 1) =
+            // 20 and the end gets 2 * (80 + 8) = 176.
             double maxvalue = (double)this.ValueMax;
             double value1 = (double)this.Value1;
             double value2 = (double)this.Value2;
@@ -222,7 +222,7 @@ namespace TalviVex
             // this again once layout has run.
             if (TrackBackground.ActualWidth > 0)
             {
-                TrackBackgroundStart.Width = TrackBackground.ActualWidth / maxvalue * (value1 - 1 + 0.1 * value1); // some small additive value to start filling earlier
+                TrackBackgroundStart.Width = TrackBackground.ActualWidth / maxvalue * (value1 - this.ValueMin + 0.1 * value1); // some small additive value to start filling earlier
                 TrackBackgroundEnd.Width = TrackBackground.ActualWidth / maxvalue * (maxvalue - value2 + 0.1 * (maxvalue - value2));
             }
         }

@@ -472,23 +472,25 @@ namespace TalviVex
             {
                 case 1:
                     // The offset grows as the value falls: usable height divided by the range
-                    // gives units per step, times how far the value sits below Maximum, plus the
+                    // gives units per step, times how far the value sits below ValueMax, plus the
                     // top margin. With ActualHeight 210, margins 10, range 0 to 100 and Value1 10:
-                    // 200 / 100 * 90 + 5 = 185. So Maximum maps to 5 and Minimum to 205. Before
-                    // layout, an ActualHeight of 0 makes this negative.
-                    pos = ((slider1.ActualHeight - margins) / (slider1.Maximum - slider1.Minimum) * (slider1.Maximum - Value1)) + TrackBackground.Margin.Top;
+                    // 200 / 100 * 90 + 5 = 185. So ValueMax maps to 5 and ValueMin to 205. The
+                    // range is read from ValueMin and ValueMax, as the sliders' bound Minimum and
+                    // Maximum follow them only after OnValueConstraintChanged. Before layout, an
+                    // ActualHeight of 0 makes this negative.
+                    pos = ((slider1.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value1)) + TrackBackground.Margin.Top;
                     PositionArrow1 = pos;
                     break;
                 case 2:
-                    pos = ((slider2.ActualHeight - margins) / (slider2.Maximum - slider2.Minimum) * (slider2.Maximum - Value2)) + TrackBackground.Margin.Top;
+                    pos = ((slider2.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value2)) + TrackBackground.Margin.Top;
                     PositionArrow2 = pos;
                     break;
                 case 3:
-                    pos = ((slider3.ActualHeight - margins) / (slider3.Maximum - slider3.Minimum) * (slider3.Maximum - Value3)) + TrackBackground.Margin.Top;
+                    pos = ((slider3.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value3)) + TrackBackground.Margin.Top;
                     PositionArrow3 = pos;
                     break;
                 case 4:
-                    pos = ((slider4.ActualHeight - margins) / (slider4.Maximum - slider4.Minimum) * (slider4.Maximum - Value4)) + TrackBackground.Margin.Top;
+                    pos = ((slider4.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value4)) + TrackBackground.Margin.Top;
                     PositionArrow4 = pos;
                     break;
             }
