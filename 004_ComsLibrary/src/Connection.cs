@@ -349,6 +349,12 @@ namespace ComsLibrary
         private Queue<string> InboxMessages = new Queue<string>();
 
         /// <summary>
+        /// Guards both queues. The readers replace the queue objects, so the queues themselves
+        /// cannot serve as locks, and several readers change both queues in one step.
+        /// </summary>
+        private readonly object InboxLock = new object();
+
+        /// <summary>
         /// The handler is kept in a field so that BeginConnect attaches it and Close detaches the
         /// same delegate from the port's DataReceived event.
         /// </summary>
@@ -391,7 +397,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool ReadMessages(out string[] Msgs)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -409,7 +415,7 @@ namespace ComsLibrary
 
         public override bool ReadMessage(out string Msg)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -438,7 +444,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool PeekMessages(out string[] Msg)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -456,7 +462,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool ReadBytes(out byte[] bytes)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 if (InboxBytes.Count > 0)
                 {
@@ -478,7 +484,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool PeekBytes(out byte[] bytes)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 if (InboxBytes.Count > 0)
                 {
@@ -497,7 +503,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool FindInBuffer(string substring)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 byte[] mArray = InboxBytes.ToArray();
                 string MessBuffer = Encoding.ASCII.GetString(mArray, 0, mArray.Length);
@@ -550,12 +556,12 @@ namespace ComsLibrary
 
         public override int ByteCount
         {
-            get { lock (InboxBytes) { return InboxBytes.Count; } }
+            get { lock (InboxLock) { return InboxBytes.Count; } }
         }
 
         public override int MessageCount
         {
-            get { lock (InboxMessages) { return InboxMessages.Count; } }
+            get { lock (InboxLock) { return InboxMessages.Count; } }
         }
 
         /// <summary>
@@ -748,12 +754,13 @@ namespace ComsLibrary
         /// </summary>
         public override void ClearBuffers()
         {
-            // Each queue is cleared under its own lock, one after the other, so the two are not
-            // emptied as one atomic step.
-            lock (InboxBytes)
+            // The queues are cleared one after the other, and text waiting for its delimiter is
+            // dropped with them, so it cannot start the first message of a later session.
+            lock (InboxLock)
                 InboxBytes.Clear();
-            lock (InboxMessages)
+            lock (InboxLock)
                 InboxMessages.Clear();
+            Message = "";
         }
 
         /// <summary>
@@ -768,7 +775,9 @@ namespace ComsLibrary
             // no longer matches this object.
             if (_serialPort != null)
             {
-                RemoveInstance(_serialPort.PortName);
+                // Only an open port is this object's own entry in the table.
+                if (_serialPort.IsOpen)
+                    RemoveInstance(_serialPort.PortName);
                 _serialPort.DataReceived -= ReceiveEvent;
                 _serialPort.Close();
                 CurrentAddress = "";
@@ -862,13 +871,13 @@ namespace ComsLibrary
                 int NumBytesInSerialBuffer = _serialPort.BytesToRead;
                 byte[] MessageArray = new byte[NumBytesInSerialBuffer];
                 if (NumBytesInSerialBuffer > 0)  // Read in the seriable buffer -> MessageArray  
-                    _serialPort.Read(MessageArray, 0, NumBytesInSerialBuffer);
+                    Array.Resize(ref MessageArray, _serialPort.Read(MessageArray, 0, NumBytesInSerialBuffer));
 
                 foreach (byte x in MessageArray)
                 {
                     // BytesReceived is raised once per byte, after that byte has been queued and
                     // the lock released.
-                    lock (InboxBytes)
+                    lock (InboxLock)
                         InboxBytes.Enqueue(x);
                     OnBytesReceived(null);
                 }
@@ -892,7 +901,7 @@ namespace ComsLibrary
                         // index 2 queues "AB\r", raises MessageReceived, and leaves "C" waiting
                         // for more data.
                         string MessageBit = Message.Substring(0, i + 1);
-                        lock (InboxMessages)
+                        lock (InboxLock)
                             InboxMessages.Enqueue(MessageBit);
                         OnMessageReceived(null);
                         Message = Message.Remove(0, (i + 1));

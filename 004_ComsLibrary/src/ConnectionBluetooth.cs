@@ -71,6 +71,11 @@ namespace ComsLibrary
         private String Message = "";
         private Queue<byte> InboxBytes = new Queue<byte>();
         private Queue<String> InboxMessages = new Queue<String>();
+        /// <summary>
+        /// Guards both queues. The readers replace the queue objects, so the queues themselves
+        /// cannot serve as locks, and several readers change both queues in one step.
+        /// </summary>
+        private readonly object InboxLock = new object();
 
         //Perform network init as soon as this class is created
         public ConnectionBluetooth()
@@ -270,15 +275,18 @@ namespace ComsLibrary
         //ClearBuffers function, clears the RX buffers from the current connection
         public override void ClearBuffers()
         {
-            // One queue is locked at a time, the same way Receiver takes the locks.
-            lock (InboxBytes)
+            // One queue is cleared at a time, the same way Receiver fills them. Text waiting for
+            // its delimiter is dropped too, so it cannot start the first message of a later
+            // connection.
+            lock (InboxLock)
             {
                 InboxBytes.Clear();
             }
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 InboxMessages.Clear();
             }
+            Message = "";
         }
 
         //Close function attempts to close the selected connection. This is done through the network level bindings.
@@ -308,7 +316,7 @@ namespace ComsLibrary
         {
             // Hands out every message and discards all raw bytes, keeping the byte view and the
             // message view in step.
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -331,7 +339,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool ReadMessage(out string Msg)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -361,7 +369,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool PeekMessages(out String[] Msg)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -381,7 +389,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool ReadBytes(out byte[] bytes)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 if (InboxBytes.Count > 0)
                 {
@@ -401,7 +409,7 @@ namespace ComsLibrary
         }
         public override bool PeekBytes(out byte[] bytes)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 if (InboxBytes.Count > 0)
                 {
@@ -419,7 +427,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool FindInBuffer(string substring)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 byte[] bytes = this.InboxBytes.ToArray();
                 String enc = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
@@ -456,8 +464,8 @@ namespace ComsLibrary
         /// Always 1 for this connection type.
         /// </summary>
         public override int AttachedDevices { get { return 1; } }
-        public override int ByteCount { get { lock (InboxBytes) { return InboxBytes.Count; } } }
-        public override int MessageCount { get { lock (InboxMessages) { return InboxMessages.Count; } } }
+        public override int ByteCount { get { lock (InboxLock) { return InboxBytes.Count; } } }
+        public override int MessageCount { get { lock (InboxLock) { return InboxMessages.Count; } } }
 
 
         #region Private Functions
@@ -680,7 +688,7 @@ namespace ComsLibrary
                 {
                     for (int x = 0; x < read_in; x++)
                     {
-                        lock (InboxBytes)
+                        lock (InboxLock)
                         {
                             connection.InboxBytes.Enqueue(connection.RXBuffer[x]);
                         }
@@ -714,7 +722,7 @@ namespace ComsLibrary
                     {
                         //Message[x] is equal to the EndofMessage character, dequeue message and start a new one.
                         String message = connection.Message.Substring(0, x + 1);
-                        lock (InboxMessages)
+                        lock (InboxLock)
                         {
                             connection.InboxMessages.Enqueue(message);
                         }

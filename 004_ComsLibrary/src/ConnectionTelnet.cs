@@ -80,6 +80,11 @@ namespace ComsLibrary
         /// </summary>
         private Queue<String> InboxMessages = new Queue<String>();
         /// <summary>
+        /// Guards both queues. The readers replace the queue objects, so the queues themselves
+        /// cannot serve as locks, and several readers change both queues in one step.
+        /// </summary>
+        private readonly object InboxLock = new object();
+        /// <summary>
         /// Receive target for BeginReceive. Only one read is outstanding at a time, since Receiver
         /// re-arms it only after copying the received bytes out, so a chunk is never overwritten
         /// while it is being processed.
@@ -248,16 +253,18 @@ namespace ComsLibrary
         //ClearBuffers function, clears the RX buffers from the current connection
         public override void ClearBuffers()
         {
-            // Each queue is locked separately, the same way Receiver locks them one at a time
-            // while enqueuing.
-            lock (InboxBytes)
+            // Each queue is cleared separately, the same way Receiver fills them one at a time.
+            // Text waiting for its delimiter is dropped too, so it cannot start the first message
+            // of a later connection.
+            lock (InboxLock)
             {
                 InboxBytes.Clear();
             }
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 InboxMessages.Clear();
             }
+            Message = "";
         }
 
         //Close function attempts to close the selected connection. This is done through the network level bindings.
@@ -292,7 +299,7 @@ namespace ComsLibrary
         {
             // Returns every queued message at once and also discards all buffered bytes, so the
             // byte view and the message view stay in step after a full read.
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -316,7 +323,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool ReadMessage(out string Msg)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -347,7 +354,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool PeekMessages(out String[] Msg)
         {
-            lock (InboxMessages)
+            lock (InboxLock)
             {
                 if (InboxMessages.Count > 0)
                 {
@@ -367,7 +374,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool ReadBytes(out byte[] bytes)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 if (InboxBytes.Count > 0)
                 {
@@ -390,7 +397,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool PeekBytes(out byte[] bytes)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 if (InboxBytes.Count > 0)
                 {
@@ -408,7 +415,7 @@ namespace ComsLibrary
         /// </summary>
         public override bool FindInBuffer(string substring)
         {
-            lock (InboxBytes)
+            lock (InboxLock)
             {
                 byte[] bytes = this.InboxBytes.ToArray();
                 String enc = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
@@ -443,8 +450,8 @@ namespace ComsLibrary
             }
         }
         public override ConnectionType Type { get { return ConnectionType.Telnet; } }
-        public override int ByteCount { get { lock (InboxBytes) { return InboxBytes.Count; } } }
-        public override int MessageCount { get { lock (InboxMessages) { return InboxMessages.Count; } } }
+        public override int ByteCount { get { lock (InboxLock) { return InboxBytes.Count; } } }
+        public override int MessageCount { get { lock (InboxLock) { return InboxMessages.Count; } } }
         /// <summary>
         /// When no registry entry matches CurrentAddress, GetInstance returns a default instance
         /// whose count is 0.
@@ -589,7 +596,7 @@ namespace ComsLibrary
                 {
                     // Each byte is enqueued under the lock because readers may be draining
                     // InboxBytes concurrently; OnBytesReceived fires once for every byte.
-                    lock (InboxBytes)
+                    lock (InboxLock)
                     {
                         InboxBytes.Enqueue(DataBuffer[x]);
                     }
@@ -615,7 +622,7 @@ namespace ComsLibrary
                         {
                             //Message[x] is equal to the EndofMessage character, dequeue message and start a new one.
                             String message = Message.Substring(0, x + 1);
-                            lock (InboxMessages)
+                            lock (InboxLock)
                             {
                                 InboxMessages.Enqueue(message);
                             }

@@ -88,7 +88,7 @@ namespace Livewire318.Tests
         }
 
         [Fact]
-        public void EachDelimiterEndsAMessageEvenRightAfterAnotherAndTextWithoutOneWaits()
+        public void EachDelimiterEndsAMessageEvenRightAfterAnotherTextWithoutOneWaitsAndAClearDropsIt()
         {
             foreach (Connection connection in new Connection[] { new ConnectionTelnet(), new ConnectionBluetooth() })
             {
@@ -107,6 +107,15 @@ namespace Livewire318.Tests
                     string[] messages;
                     connection.ReadMessages(out messages);
                     Assert.Equal(new[] { "OK\r", "\n", "A\n", "\n", "B\r", "CD\r" }, messages);
+
+                    // Clearing the buffers also drops text still waiting for its delimiter.
+                    Links.Write(far.GetStream(), "E");
+                    Assert.True(Links.WaitFor(() => connection.ByteCount == 1));
+                    connection.ClearBuffers();
+                    Links.Write(far.GetStream(), "F\r");
+                    Assert.True(Links.WaitFor(() => connection.MessageCount == 1));
+                    connection.ReadMessages(out messages);
+                    Assert.Equal(new[] { "F\r" }, messages);
                 }
                 Assert.True(Links.WaitFor(() => !connection.IsConnected));
                 connection.Close();
