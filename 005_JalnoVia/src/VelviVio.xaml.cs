@@ -183,8 +183,10 @@ namespace JalnoVia
         private void buttonFitWidth_Click(object sender, RoutedEventArgs e)
         {
             // The hotspot rectangles belong to the old layout, so they are hidden; ZoomKludge then
-            // copies the new fit zoom to the slider.
+            // copies the new fit zoom to the slider. Leaving grid view also stops scrolls from
+            // bringing the thumbnails back.
             documentViewer.FitToWidth();
+            PageView = PageViews.Single;
             canvasHotSpotContainer.Visibility = Visibility.Hidden;
             ZoomKludge.Start();
         }
@@ -192,6 +194,7 @@ namespace JalnoVia
         private void buttonFitHeight_Click(object sender, RoutedEventArgs e)
         {
             documentViewer.FitToHeight();
+            PageView = PageViews.Single;
             canvasHotSpotContainer.Visibility = Visibility.Hidden;
             ZoomKludge.Start();
         }
@@ -400,6 +403,10 @@ namespace JalnoVia
                             documentViewer.GoToPage(TestPageNumber);
                             textboxPageNumber.Text = TestPageNumber.ToString();
                         }
+                        else
+                        {
+                            IgnoreScrolls--; // no move, so no scroll event to skip
+                        }
                     }
                     else
                     {
@@ -517,9 +524,10 @@ namespace JalnoVia
                         e.Handled = true;
                     }
                 }
-                else
+                else if (textboxPageNumber.Text.Length > 0)
                 {
                     // out of range characters -- invalid - lock to end
+                    // (an emptied box is left for the user to type a page into)
                     CodePageNumberUpdate = true;
                     textboxPageNumber.Text = documentViewer.PageCount.ToString();
                     documentViewer.LastPage();
