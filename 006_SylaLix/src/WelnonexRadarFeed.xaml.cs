@@ -204,8 +204,9 @@ namespace SylaLix
             // to index 0.
             var IndexToChange = MaxBin - BinNumber;
             var rectToChange = gridBins.Children[IndexToChange] as Rectangle;
-            // Assigning a local Fill replaces that rectangle's XAML binding with a fixed brush.
-            rectToChange.Fill = new SolidColorBrush(BinColour);
+            // SetCurrentValue keeps that rectangle's XAML binding, so a later change to the bound
+            // bin still repaints it.
+            rectToChange.SetCurrentValue(Rectangle.FillProperty, new SolidColorBrush(BinColour));
             
         }
 
@@ -233,6 +234,11 @@ namespace SylaLix
         {
             WelnonexRadarFeed feed = (WelnonexRadarFeed)d;
 
+            // Only the current source drives the feed, so the one it replaces is let go.
+            if (e.OldValue is BinArray OldSource)
+            {
+                OldSource.BinChanged -= feed.TargetSource_BinParametersChanged;
+            }
             if (feed.TargetSource != null)
             {
                 feed.TargetSource.BinChanged += feed.TargetSource_BinParametersChanged;

@@ -20,10 +20,12 @@ namespace Livewire318.Tests
             second.StrengthPercentage = 80;
             bins.Remove(first);
             first.StrengthPercentage = 50;
-            bins[0] = new Bin { BinNumber = 3 };
+            Bin third = new Bin { BinNumber = 3 };
+            bins[0] = third;
             second.StrengthPercentage = null;
+            third.StrengthPercentage = 30;
 
-            Assert.Equal(new[] { "2:StrengthPercentage" }, seen);
+            Assert.Equal(new[] { "2:StrengthPercentage", "3:StrengthPercentage" }, seen);
         }
     }
 }

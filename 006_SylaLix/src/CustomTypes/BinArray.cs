@@ -25,16 +25,16 @@ namespace SylaLix.CustomTypes
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             
-            // Added bins gain the forwarding handler, and removed or replaced ones lose it, before
-            // CollectionChanged listeners are told.
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            // Added bins and the bins that replace others gain the forwarding handler, and removed
+            // or replaced ones lose it, before CollectionChanged listeners are told.
+            if ((e.Action == NotifyCollectionChangedAction.Add) || (e.Action == NotifyCollectionChangedAction.Replace))
             {
                 foreach (Bin bin in e.NewItems)
                 {
                     bin.PropertyChanged += this.NewPropertyChangedHandler;
                 }
             }
-            else if ((e.Action == NotifyCollectionChangedAction.Remove) || (e.Action == NotifyCollectionChangedAction.Replace))
+            if ((e.Action == NotifyCollectionChangedAction.Remove) || (e.Action == NotifyCollectionChangedAction.Replace))
             {
                 foreach (Bin bin in e.OldItems)
                 {
