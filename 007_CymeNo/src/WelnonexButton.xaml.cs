@@ -243,13 +243,14 @@ namespace CymeNo
         /// Turns each two-character sequence of backslash and r in Text into a real carriage
         /// return, so a caption written in markup as Save\rAll shows on two lines. Writing Text
         /// back raises OnTextPropertyChanged and re-enters this method. The second pass finds
-        /// nothing to replace and the value stays equal, so no further callback fires.
+        /// nothing to replace and the value stays equal, so no further callback fires. The value
+        /// is written with SetCurrentValue, so a binding on Text stays in place.
         /// </summary>
         private void UpdateText()
         {
             if (Text != null)
             {
-                Text = Text.Replace("\\r", "\r");
+                SetCurrentValue(TextProperty, Text.Replace("\\r", "\r"));
             }
         }
     }

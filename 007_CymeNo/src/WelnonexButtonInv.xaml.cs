@@ -267,9 +267,9 @@ namespace CymeNo
             // Null is skipped. The assignment re-enters OnTextPropertyChanged once; the second
             // pass finds nothing to replace and stores an equal string, so no further change
             // fires. For example, Clear\rAll typed with a backslash becomes Clear and All on two
-            // lines.
+            // lines. SetCurrentValue leaves a binding on Text in place.
             if (this.Text != null)
-                this.Text = this.Text.Replace("\\r", "\r");
+                this.SetCurrentValue(TextProperty, this.Text.Replace("\\r", "\r"));
         }
 
         #endregion
