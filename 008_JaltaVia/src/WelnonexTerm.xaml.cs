@@ -75,6 +75,10 @@ namespace JaltaVia
                 }
             };
             dt.Start();
+            // The timer runs only while the control is in a window, so an unloaded control is
+            // not kept alive by it.
+            Unloaded += (object sender, RoutedEventArgs e) => dt.Stop();
+            Loaded += (object sender, RoutedEventArgs e) => dt.Start();
 
             // we must create the terminal data observable collection at run-time
             TerminalData = new ObservableCollection<TerminalLine>();
@@ -134,6 +138,7 @@ namespace JaltaVia
                             // make sure new lines are terminated
                             if (WorkingString.Last() != '\r') WorkingString += "\r";
 
+                            NewLine.Text = WorkingString;
                             AddLine(NewLine);
                         }
                     }
@@ -217,8 +222,8 @@ namespace JaltaVia
                 foreach (var Line in TerminalLines)
                 {
                     // Each line becomes one paragraph, and each append trims the document. For
-                    // example, 30 recorded lines with BufferLength 20 leave only the last 20 on
-                    // screen.
+                    // example, 30 recorded lines with BufferLength 20 leave the last 19 on screen
+                    // above the empty paragraph appended below.
                     AppendText(Line.Text, Line.IsCommand);
                 }
             }
@@ -226,6 +231,9 @@ namespace JaltaVia
             {
                 if (LockedTaken) Monitor.Exit(TerminalLines);
             }
+
+            // End with the empty paragraph that the next AddLine removes, as AddLine leaves it.
+            AppendNewLine();
 
             // move the caret to the end
             richTextBoxMain.CaretPosition = richTextBoxMain.CaretPosition.DocumentEnd;
@@ -472,6 +480,8 @@ namespace JaltaVia
         {
             // replace in list
             int Location = TerminalLines.IndexOf(OldLine);
+            // A line that was never recorded, such as a skipped empty one, has nothing to replace.
+            if (Location < 0) return false;
 
             bool LockedTaken = false;
             try
