@@ -621,15 +621,15 @@ namespace Livewire318.Models
                     for (int i = 0; i < 10; i++)
                     {
                         double currentValue;
-                        // A token that does not parse is logged and stops the loop, yet the method
-                        // still returns true. Values already stored stay, and the later indexes
-                        // keep their previous contents.
+                        // A token that does not parse is logged and the method returns false.
+                        // Values already stored stay, and the later indexes keep their previous
+                        // contents.
                         if (double.TryParse(ResponseArray[i + 1], NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out currentValue))
                             SensitivityThresholds[i] = currentValue;
                         else
                         {
                             DebugLog.GeneralWriteLine(DebugLog.MessageType.ERROR, "DownloadSensitivityPercentiles(): Corrupted response from the detector.");
-                            break;
+                            return false;
                         }
                     }
                     return true;
@@ -1159,7 +1159,7 @@ namespace Livewire318.Models
         public bool UploadNotesParameter(string NewText)
         {
             // Line breaks are sent as ^^ so the text fits on a single command line. After the echo
-            // the cached Notes hold this encoded text, not the original with CRLF breaks.
+            // the cached Notes hold the text with CRLF breaks again, as a download gives it.
             string Command = "*TEXT=";
             string ExpectedResponse = "#TEXT=";
             NewText = NewText.Replace("\r\n", "^^");
@@ -1168,7 +1168,7 @@ namespace Livewire318.Models
 
             if (SendCommand(Command, ExpectedResponse, out ActualResponse))
             {
-                _CurrentSettings.Notes = NewText;
+                _CurrentSettings.Notes = NewText.Replace("^^", "\r\n");
                     return true;
             }
             return false;
@@ -1622,15 +1622,16 @@ namespace Livewire318.Models
                     {
                         lock (MiscMessagesLock)
                         {
-                            // Every poll appends each buffered message to ActualResponse without
-                            // clearing the buffer. The result is true when any message was
-                            // buffered during the wait.
+                            // Every poll appends each buffered message to ActualResponse and
+                            // clears the buffer, so each message is taken once. The result is
+                            // true when any message was buffered during the wait.
                             foreach (string r in MiscMessages)
                             {
 
                                 ActualResponse += r;
                                 SuccessfulResponse = true;
                             }
+                            MiscMessages.Clear();
                         }
                     }
                 }

@@ -54,6 +54,9 @@ namespace Livewire318.Views
             switch (ContentText)
             {
                 case "Enter":
+                    // A number below MinValue is raised to it, as an empty entry is.
+                    if (int.Parse(CurrentValue) < MinValue)
+                        TBlk_Content.Text = MinValue.ToString();
                     this.DialogResult = true;
                     break;
                 case "Cancel":
