@@ -25,7 +25,7 @@ namespace TalviVex
         #region Dependency Properties
 
         public static DependencyProperty IsEnabledSlider1Property = DependencyProperty.Register("IsEnabledSlider1", typeof(Boolean),
-            typeof(SliderSensDual), new PropertyMetadata((Boolean)true));
+            typeof(SliderSensDual), new PropertyMetadata(true));
         public bool IsEnabledSlider1
         {
             get { return (bool)GetValue(IsEnabledSlider1Property); }
@@ -33,7 +33,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty IsEnabledSlider2Property = DependencyProperty.Register("IsEnabledSlider2", typeof(Boolean),
-            typeof(SliderSensDual), new PropertyMetadata((Boolean)true));
+            typeof(SliderSensDual), new PropertyMetadata(true));
         public bool IsEnabledSlider2
         {
             get { return (bool)GetValue(IsEnabledSlider2Property); }
@@ -41,7 +41,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty VisibilitySlider1Property = DependencyProperty.Register("VisibilitySlider1", typeof(Visibility),
-            typeof(SliderSensDual), new PropertyMetadata((Visibility)Visibility.Visible));
+            typeof(SliderSensDual), new PropertyMetadata(Visibility.Visible));
         public Visibility VisibilitySlider1
         {
             get { return (Visibility)GetValue(VisibilitySlider1Property); }
@@ -49,7 +49,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty VisibilitySlider2Property = DependencyProperty.Register("VisibilitySlider2", typeof(Visibility),
-            typeof(SliderSensDual), new PropertyMetadata((Visibility)Visibility.Visible));
+            typeof(SliderSensDual), new PropertyMetadata(Visibility.Visible));
         public Visibility VisibilitySlider2
         {
             get { return (Visibility)GetValue(VisibilitySlider2Property); }
@@ -57,7 +57,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty ValueMaxProperty = DependencyProperty.Register("ValueMax", typeof(int),
-            typeof(SliderSensDual), new PropertyMetadata((int)100));
+            typeof(SliderSensDual), new PropertyMetadata(100));
         public int ValueMax
         {
             get { return (int)GetValue(ValueMaxProperty); }
@@ -65,7 +65,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty ValueMinProperty = DependencyProperty.Register("ValueMin", typeof(int),
-            typeof(SliderSensDual), new PropertyMetadata((int)0));
+            typeof(SliderSensDual), new PropertyMetadata(0));
         public int ValueMin
         {
             get { return (int)GetValue(ValueMinProperty); }
@@ -77,7 +77,7 @@ namespace TalviVex
         /// with Value1 below Value2.
         /// </summary>
         public static DependencyProperty Value1Property = DependencyProperty.Register("Value1", typeof(int),
-            typeof(SliderSensDual), new PropertyMetadata((int)10, OnValuePropertyChanged));
+            typeof(SliderSensDual), new PropertyMetadata(10, OnValuePropertyChanged));
         public int Value1
         {
             get { return (int)GetValue(Value1Property); }
@@ -85,7 +85,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty Value2Property = DependencyProperty.Register("Value2", typeof(int),
-            typeof(SliderSensDual), new PropertyMetadata((int)20, OnValuePropertyChanged));
+            typeof(SliderSensDual), new PropertyMetadata(20, OnValuePropertyChanged));
         public int Value2
         {
             get { return (int)GetValue(Value2Property); }
@@ -116,7 +116,7 @@ namespace TalviVex
 
 
         public static DependencyProperty HighlightProperty = DependencyProperty.Register("Highlight", typeof(Boolean),
-            typeof(SliderSensDual), new PropertyMetadata((Boolean)false, OnHighlightPropertyChanged));
+            typeof(SliderSensDual), new PropertyMetadata(false, OnHighlightPropertyChanged));
         public bool Highlight
         {
             get { return (bool)GetValue(HighlightProperty); }
@@ -215,9 +215,9 @@ namespace TalviVex
             // Both shaded widths are proportional to the track width. With ActualWidth 200,
             // ValueMin 1, ValueMax 100, Value1 10 and Value2 20, the start gets 2 * (10 - 1 + 1) =
             // 20 and the end gets 2 * (80 + 8) = 176.
-            double maxvalue = (double)this.ValueMax;
-            double value1 = (double)this.Value1;
-            double value2 = (double)this.Value2;
+            double maxvalue = this.ValueMax;
+            double value1 = this.Value1;
+            double value2 = this.Value2;
             // Skipped while the track has no width yet; the loaded and value-changed handlers call
             // this again once layout has run.
             if (TrackBackground.ActualWidth > 0)

@@ -131,7 +131,7 @@ namespace TalviVex
         }
         #endregion
 
-        #region Private mathods
+        #region Private methods
         private void Slider_MouseEnter(object sender, MouseEventArgs e)
         {
             // Setting 5 outranks the 1 and 2 that Slider_MouseLeave assigns, so the hovered slider
@@ -146,14 +146,14 @@ namespace TalviVex
             Panel.SetZIndex((sender as Slider), 5);
             // Keyed by z-index so that sorting the keys ranks the sliders; the slider just left
             // holds 5 and sorts last.
-            Dictionary<int, Slider> szs = new Dictionary<int, Slider>();
-            szs.Add(Panel.GetZIndex(slider1), slider1);
-            szs.Add(Panel.GetZIndex(slider2), slider2);
+            Dictionary<int, Slider> slidersByZIndex = new Dictionary<int, Slider>();
+            slidersByZIndex.Add(Panel.GetZIndex(slider1), slider1);
+            slidersByZIndex.Add(Panel.GetZIndex(slider2), slider2);
             int i = 1;
             // Example: slider1 is at 1 and slider2 at 2, and the mouse leaves slider1, which is
             // now at 5. The order is slider2 then slider1, so slider2 gets 1 and slider1 gets 2,
             // and slider1 stays in front.
-            foreach (var item in szs.OrderBy(si => si.Key))
+            foreach (var item in slidersByZIndex.OrderBy(entry => entry.Key))
             {
                 Panel.SetZIndex(item.Value, i);
                 i++;

@@ -131,7 +131,7 @@ namespace TalviVex
         }
         #endregion
 
-        #region Private mathods
+        #region Private methods
         /// <summary>
         /// Lifting the hovered slider to 5, above the 1 and 2 the leave handler hands out, draws
         /// its thumb over the other where the two overlap.
@@ -147,14 +147,14 @@ namespace TalviVex
                 return;
 
             Panel.SetZIndex((sender as Slider), 5);
-            Dictionary<int, Slider> szs = new Dictionary<int, Slider>();
-            szs.Add(Panel.GetZIndex(slider1), slider1);
-            szs.Add(Panel.GetZIndex(slider2), slider2);
+            Dictionary<int, Slider> slidersByZIndex = new Dictionary<int, Slider>();
+            slidersByZIndex.Add(Panel.GetZIndex(slider1), slider1);
+            slidersByZIndex.Add(Panel.GetZIndex(slider2), slider2);
             int i = 1;
             // Example: both sliders start at 0, and the mouse enters and leaves slider1, giving
             // key 5 for slider1 and key 0 for slider2. Ascending order sets slider2 to 1 and
             // slider1 to 2, so the slider just left stays in front until the other is hovered.
-            foreach (var item in szs.OrderBy(si => si.Key))
+            foreach (var item in slidersByZIndex.OrderBy(entry => entry.Key))
             {
                 Panel.SetZIndex(item.Value, i);
                 i++;

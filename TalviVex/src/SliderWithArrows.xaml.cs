@@ -462,7 +462,6 @@ namespace TalviVex
         /// <param name="ArrowNum"></param>
         private void UpdateArrowPosition(int ArrowNum)
         {
-            double pos;
             // The track rectangle's top and bottom margins, 5 and 5 in the markup, are taken off
             // the usable height, so the scale spans only the drawn track.
             double margins = TrackBackground.Margin.Top + TrackBackground.Margin.Bottom;
@@ -478,20 +477,16 @@ namespace TalviVex
                     // range is read from ValueMin and ValueMax, as the sliders' bound Minimum and
                     // Maximum follow them only after OnValueConstraintChanged. Before layout, an
                     // ActualHeight of 0 makes this negative.
-                    pos = ((slider1.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value1)) + TrackBackground.Margin.Top;
-                    PositionArrow1 = pos;
+                    PositionArrow1 = ((slider1.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value1)) + TrackBackground.Margin.Top;
                     break;
                 case 2:
-                    pos = ((slider2.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value2)) + TrackBackground.Margin.Top;
-                    PositionArrow2 = pos;
+                    PositionArrow2 = ((slider2.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value2)) + TrackBackground.Margin.Top;
                     break;
                 case 3:
-                    pos = ((slider3.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value3)) + TrackBackground.Margin.Top;
-                    PositionArrow3 = pos;
+                    PositionArrow3 = ((slider3.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value3)) + TrackBackground.Margin.Top;
                     break;
                 case 4:
-                    pos = ((slider4.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value4)) + TrackBackground.Margin.Top;
-                    PositionArrow4 = pos;
+                    PositionArrow4 = ((slider4.ActualHeight - margins) / (ValueMax - ValueMin) * (ValueMax - Value4)) + TrackBackground.Margin.Top;
                     break;
             }
 

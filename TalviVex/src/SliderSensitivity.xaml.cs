@@ -23,7 +23,7 @@ namespace TalviVex
         #region Dependency Properties
 
         public static DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(int),
-            typeof(SliderSensitivity), new PropertyMetadata((int)5, OnValuePropertyChanged));
+            typeof(SliderSensitivity), new PropertyMetadata(5, OnValuePropertyChanged));
         public int Value
         {
             get { return (int)GetValue(ValueProperty); }
@@ -31,7 +31,7 @@ namespace TalviVex
         }
         
         public static DependencyProperty ValueMinimumProperty = DependencyProperty.Register("ValueMinimum", typeof(int),
-            typeof(SliderSensitivity), new PropertyMetadata((int)0, OnMinimumValuePropertyChanged));
+            typeof(SliderSensitivity), new PropertyMetadata(0, OnMinimumValuePropertyChanged));
         public int ValueMinimum
         {
             get { return (int)GetValue(ValueMinimumProperty); }
@@ -39,7 +39,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty ValueTickFrequencyProperty = DependencyProperty.Register("ValueTickFrequency", typeof(int),
-            typeof(SliderSensitivity), new PropertyMetadata((int)1, OnValueTickFrequencyPropertyChanged));
+            typeof(SliderSensitivity), new PropertyMetadata(1, OnValueTickFrequencyPropertyChanged));
         public int ValueTickFrequency
         {
             get { return (int)GetValue(ValueTickFrequencyProperty); }
@@ -47,7 +47,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty ValueMaximumProperty = DependencyProperty.Register("ValueMaximum", typeof(int),
-            typeof(SliderSensitivity), new PropertyMetadata((int)10, OnMaximumValuePropertyChanged));
+            typeof(SliderSensitivity), new PropertyMetadata(10, OnMaximumValuePropertyChanged));
         public int ValueMaximum
         {
             get { return (int)GetValue(ValueMaximumProperty); }
@@ -59,7 +59,7 @@ namespace TalviVex
         /// next refresh or drag.
         /// </summary>
         public static DependencyProperty ValueThresholdLowerProperty = DependencyProperty.Register("ValueThresholdLower", typeof(int),
-            typeof(SliderSensitivity), new PropertyMetadata((int)0));
+            typeof(SliderSensitivity), new PropertyMetadata(0));
         public int ValueThresholdLower
         {
             get { return (int)GetValue(ValueThresholdLowerProperty); }
@@ -67,7 +67,7 @@ namespace TalviVex
         }
 
         public static DependencyProperty HighlightProperty = DependencyProperty.Register("Highlight", typeof(Boolean),
-            typeof(SliderSensitivity), new PropertyMetadata((Boolean)false, OnHighlightPropertyChanged));
+            typeof(SliderSensitivity), new PropertyMetadata(false, OnHighlightPropertyChanged));
         public bool Highlight
         {
             get { return (bool)GetValue(HighlightProperty); }
@@ -236,8 +236,7 @@ namespace TalviVex
         {
             RefreshControl((int)sliderBar.Value);
             sliderThumb.Value = sliderBar.Value;
-            BindingExpression someBinding = BindingOperations.GetBindingExpression(this.sliderBar, Slider.ValueProperty);
-            someBinding.UpdateSource();
+            BindingOperations.GetBindingExpression(this.sliderBar, Slider.ValueProperty).UpdateSource();
 
         }
         /// <summary>
@@ -248,8 +247,7 @@ namespace TalviVex
         {
             RefreshControl((int)sliderThumb.Value);
             sliderBar.Value = sliderThumb.Value;
-            BindingExpression someBinding = BindingOperations.GetBindingExpression(this.sliderThumb, Slider.ValueProperty);
-            someBinding.UpdateSource();
+            BindingOperations.GetBindingExpression(this.sliderThumb, Slider.ValueProperty).UpdateSource();
         }
         /// <summary>
         /// During a drag the two sliders are only kept in step and the fill follows; no binding is
