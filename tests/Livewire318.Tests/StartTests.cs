@@ -17,7 +17,7 @@ namespace Livewire318.Tests
         [Fact]
         public void StartupUriNamesTheCompiledMainWindow()
         {
-            string appXaml = Path.Combine(TestsFolder(), "..", "..", "002_Livewire318", "src", "App.xaml");
+            string appXaml = Path.Combine(TestsFolder(), "..", "..", "Livewire318", "src", "App.xaml");
             string startupUri = (string)XDocument.Load(appXaml).Root.Attribute("StartupUri");
 
             using Stream stream = typeof(Livewire318.Models.Detector).Assembly.GetManifestResourceStream("Livewire318.g.resources");

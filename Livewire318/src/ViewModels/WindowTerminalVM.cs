@@ -52,7 +52,7 @@ namespace Livewire318.ViewModels
             {
                 if (_UserInputCommand == null)
                 {
-                    _UserInputCommand = new RelayCommand(ProcessUserInputCommandCommand);
+                    _UserInputCommand = new RelayCommand(ProcessUserInputCommand);
                 }
 
                 return _UserInputCommand;
@@ -163,7 +163,7 @@ namespace Livewire318.ViewModels
         /// param must be the typed string. Trailing carriage returns are stripped, so STATUS\r\r
         /// becomes STATUS. A failed send only raises an alert.
         /// </summary>
-        private void ProcessUserInputCommandCommand(object param)
+        private void ProcessUserInputCommand(object param)
         {            
             String Message = param as String;
             Message = Message.TrimEnd('\r');

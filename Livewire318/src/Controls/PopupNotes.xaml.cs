@@ -90,9 +90,8 @@ namespace Livewire318.Controls
             // A TextRange over the whole document ends with the last paragraph's line break, which
             // TrimEnd strips. Setting Notes then refills the box through OnNotesChanged, and the
             // token is sent afterwards so the owner reads the new value.
-            string temp = new TextRange(textBoxNotes.Document.ContentStart, textBoxNotes.Document.ContentEnd).Text;
 
-            this.Notes = temp.TrimEnd(new Char[] { '\r', '\n' });
+            this.Notes = new TextRange(textBoxNotes.Document.ContentStart, textBoxNotes.Document.ContentEnd).Text.TrimEnd(new Char[] { '\r', '\n' });
 
             if (this.SettingsChangedCommand != null)
             {

@@ -307,7 +307,7 @@ namespace Livewire318.ViewModels
             }
         }
 
-        private int _speedThresholdMinimum = 4;
+        private int _speedThresholdMinimum = Constants.FullSpeedThresholdMinimumKph;
         public int SpeedThresholdMinimum
         {
             get
@@ -321,7 +321,7 @@ namespace Livewire318.ViewModels
             }
         }
 
-        private int _speedThresholdMaximum = 200;
+        private int _speedThresholdMaximum = Constants.FullSpeedThresholdMaximumKph;
         public int SpeedThresholdMaximum
         {
             get
@@ -335,7 +335,7 @@ namespace Livewire318.ViewModels
             }
         }
 
-        private int _rangeMinimum = 6;
+        private int _rangeMinimum = Constants.FullRangeMinimumMetres;
         public int RangeMinimum
         {
             get
@@ -349,7 +349,7 @@ namespace Livewire318.ViewModels
             }
         }
 
-        private int _rangeMaximum = 150;
+        private int _rangeMaximum = Constants.FullRangeMaximumMetres;
         public int RangeMaximum
         {
             get
@@ -741,38 +741,38 @@ namespace Livewire318.ViewModels
             {
                 if (InterfaceSettings.SpeedUnit.Value == SpeedUnits.Options.kph)
                 {
-                    SpeedThresholdMinimum = 4;
-                    SpeedThresholdMaximum = 200;
+                    SpeedThresholdMinimum = Constants.FullSpeedThresholdMinimumKph;
+                    SpeedThresholdMaximum = Constants.FullSpeedThresholdMaximumKph;
                 }
                 else
                 {
-                    SpeedThresholdMinimum = 3;
-                    SpeedThresholdMaximum = 124;
+                    SpeedThresholdMinimum = Constants.FullSpeedThresholdMinimumMph;
+                    SpeedThresholdMaximum = Constants.FullSpeedThresholdMaximumMph;
                 }
 
-                RangeMinimum = 6;
-                RangeMaximum = 150;
+                RangeMinimum = Constants.FullRangeMinimumMetres;
+                RangeMaximum = Constants.FullRangeMaximumMetres;
             }
             else
             {
                 if (InterfaceSettings.SpeedUnit.Value == SpeedUnits.Options.kph)
                 {
-                    SpeedThresholdMinimum = 4;
-                    SpeedThresholdMaximum = 200;
+                    SpeedThresholdMinimum = Constants.LiteSpeedThresholdMinimumKph;
+                    SpeedThresholdMaximum = Constants.LiteSpeedThresholdMaximumKph;
                 }
                 else
                 {
-                    SpeedThresholdMinimum = 3;
-                    SpeedThresholdMaximum = 124;
+                    SpeedThresholdMinimum = Constants.LiteSpeedThresholdMinimumMph;
+                    SpeedThresholdMaximum = Constants.LiteSpeedThresholdMaximumMph;
                 }
 
-                RangeMinimum = 6;
-                RangeMaximum = 70;
+                RangeMinimum = Constants.LiteRangeMinimumMetres;
+                RangeMaximum = Constants.LiteRangeMaximumMetres;
 
-                if (InterfaceSettings.Output1.ZoneStart > 70 || InterfaceSettings.Output1.ZoneEnd > 70)
+                if (InterfaceSettings.Output1.ZoneStart > Constants.LiteRangeMaximumMetres || InterfaceSettings.Output1.ZoneEnd > Constants.LiteRangeMaximumMetres)
                 {
-                    InterfaceSettings.Output1.ZoneStart = 50;
-                    InterfaceSettings.Output1.ZoneEnd = 30;
+                    InterfaceSettings.Output1.ZoneStart = Constants.LiteDefaultOpto1ZoneStart;
+                    InterfaceSettings.Output1.ZoneEnd = Constants.LiteDefaultOpto1ZoneEnd;
                 }
             }
         }
@@ -788,10 +788,10 @@ namespace Livewire318.ViewModels
             _feedbackBinStates = new BinArray();
             for (int i = 0; i < 25; i++)
             {
-                Bin X = new Bin();
-                X.BinNumber = (i + 1);
-                X.StrengthPercentage = null;
-                _feedbackBinStates.Add(X);
+                Bin NewBin = new Bin();
+                NewBin.BinNumber = (i + 1);
+                NewBin.StrengthPercentage = null;
+                _feedbackBinStates.Add(NewBin);
             }
         }
 
@@ -878,7 +878,7 @@ namespace Livewire318.ViewModels
 
         #endregion
 
-        #region < sMisc >
+        #region < Misc >
 
         private bool CanAccessMenuOption(object parameter)
         {
@@ -1342,7 +1342,7 @@ namespace Livewire318.ViewModels
                 else
                 {
                     if (dictConnectionTry.ContainsKey(DetectorHandler.ConnectedClient.Address)
-                        && DateTime.Now.Subtract(dictConnectionTry[DetectorHandler.ConnectedClient.Address]).TotalSeconds > 10)
+                        && DateTime.Now.Subtract(dictConnectionTry[DetectorHandler.ConnectedClient.Address]).TotalSeconds > Constants.PowerupConnectionWaitTimeSec)
                     {
                         ConnectedTo318 = PromptToRestoreFactoryDefaults("Detector is not responding as a valid 318 device. Try powering off, powering on, waiting 1-minute and trying again. ");
 
@@ -1670,11 +1670,11 @@ namespace Livewire318.ViewModels
 
             if (DetectorHandler.ProductType == Detector.DetectorType.Full)
             {
-                Bin = (int)Math.Floor(NewTarget.RangeInMetres / 6.0);
+                Bin = (int)Math.Floor(NewTarget.RangeInMetres / Constants.FullMetresPerBin);
             }
             else
             {
-                Bin = (int)Math.Floor(NewTarget.RangeInMetres / 2.8);
+                Bin = (int)Math.Floor(NewTarget.RangeInMetres / Constants.LiteMetresPerBin);
             }
 
             TargetStrengthPercentage = DecibelToPercentage(NewTarget.Power);
@@ -1728,7 +1728,7 @@ namespace Livewire318.ViewModels
         {
             #region <Convert Sensitivity to Percentages>
 
-            bool MooseMoose = true;
+            bool MeetsRequirements = true;
             double MaxRange = DetectorHandler.SensitivityPercentiles[Requirements.SensitivityMin - 1];  //max range higher numbers more sensitive Weakest
             double MinRange = DetectorHandler.SensitivityPercentiles[Requirements.SensitivityMax - 1];  //min range Highest 
 
@@ -1753,7 +1753,7 @@ namespace Livewire318.ViewModels
             {
                 if ((NewTarget.Power > MaxRange || NewTarget.Power < MinRange))
                 {
-                    MooseMoose = false;
+                    MeetsRequirements = false;
                     if (Requirements.OptoNumber == 1)
                     {
                         // The new target's details do not match the user required details.
@@ -1771,7 +1771,7 @@ namespace Livewire318.ViewModels
                 }
                 if (Requirements.Direction.Value != Direction.Directions.Bidirectional && NewTarget.Direction.Value != Requirements.Direction.Value)
                 {
-                    MooseMoose = false;
+                    MeetsRequirements = false;
                     if (Requirements.OptoNumber == 1)
                     {
                         // The new target's details do not match the user required details.
@@ -1785,12 +1785,12 @@ namespace Livewire318.ViewModels
             }
             else
             {
-                MooseMoose = false;
+                MeetsRequirements = false;
             }
 
             #endregion
 
-            return MooseMoose;
+            return MeetsRequirements;
         }
 
         #region < Command Actions >

@@ -80,7 +80,6 @@ namespace Livewire318.Views
         {
             Exception ex = e.ExceptionObject as Exception;
             const string sSource = "Application Error";
-            const string sLog = "Application";
             const int EVENT_ID = 318;
             string sEvent;
 
@@ -217,7 +216,7 @@ namespace Livewire318.Views
                     ShowProductManualWindow();                    
                     break;
 
-                case "CymeNocreenshot":
+                case "WelnonexButtonScreenshot":
                     TakeScreenshot();                    
                     break;
             }

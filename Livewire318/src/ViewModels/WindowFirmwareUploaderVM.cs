@@ -445,7 +445,7 @@ namespace Livewire318.ViewModels
                 for(int i = 0; i < lines.Count; i++)
                 {
                     DetectorHandler.SendCommand(lines[i]);
-                    ProgressPercentage = Convert.ToInt32(Math.Round((double)((100.000 / lines.Count) * i)));
+                    ProgressPercentage = Convert.ToInt32(Math.Round((100.000 / lines.Count) * i));
                 }
 
                 return true;

@@ -105,7 +105,7 @@ namespace Livewire318.Controls
             // until the next change after loading.
             if (control.IsLoaded)
             {
-                if ((SpeedUnits.Options)control.SpeedUnit.Value == SpeedUnits.Options.kph)
+                if (control.SpeedUnit.Value == SpeedUnits.Options.kph)
                 {
                     control.buttonSpeedUnits.Content = "Change to mph";
                 }

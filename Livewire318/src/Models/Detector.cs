@@ -198,7 +198,7 @@ namespace Livewire318.Models
         /// <summary>
         /// sensitivity percentiles
         /// </summary>
-        private double[] SensitivityThresholds = new double[10];
+        private double[] SensitivityThresholds = new double[Constants.NumOfSensThresholds];
         /// <summary>
         /// Exposes the fixed ten-element array as an IList. Indexed writes reach the array, while
         /// Add or Remove throw NotSupportedException. DownloadSensitivityPercentiles fills it in
@@ -325,19 +325,19 @@ namespace Livewire318.Models
             {
                 // A FormatException from parsing, such as an incompatible product digit or an
                 // unreadable firmware issue, is reported as NotValid.
-                DetectorState? ButtonVersion = null;
+                DetectorState? State = null;
                 try
                 {
-                    ButtonVersion = ParseVersionDetails(ActualResponse);
+                    State = ParseVersionDetails(ActualResponse);
                 }
                 catch (FormatException)
                 {
                     return DeviceValidity.NotValid;
                 }
 
-                if (ButtonVersion == DetectorState.Application) 
+                if (State == DetectorState.Application) 
                     return DeviceValidity.Valid;
-                else if (ButtonVersion == DetectorState.Boot)
+                else if (State == DetectorState.Boot)
                 {
                     // In boot mode the detector is polled until a reply contains APP. Each of the
                     // 150 passes sleeps 100 ms and then waits up to the 3 s SendCommand timeout.
@@ -408,7 +408,7 @@ namespace Livewire318.Models
 
             // Issue 2 and later support a second sensitivity value and the channel setting. The
             // flags set here decide whether *OPTO replies are read and written with a ninth field.
-            if (ParseFirmwareVersionForIssueNumber(FirmwareVersion) >= 2)
+            if (ParseFirmwareVersionForIssueNumber(FirmwareVersion) >= Constants.FirstFirmwareIssueFeatDualSensSlider)
             {
                 CurrentSettings.Output1.IsEnabledSlider2 = true;
                 CurrentSettings.Output2.IsEnabledSlider2 = true;
@@ -495,7 +495,7 @@ namespace Livewire318.Models
                 Char[] CharstobeRemoved = { '\\', '"', '\r', '\n', ' ' };
                 ActualResponse = ActualResponse.TrimStart(CharstobeRemoved);    //remove unwanted text
                 ActualResponse = ActualResponse.TrimEnd(CharstobeRemoved);      //remove unwanted text
-                BluetoothName = ActualResponse;;                                 //assign actual response to local variable
+                BluetoothName = ActualResponse;                                 //assign actual response to local variable
                 //return to data mode
                 SendCommand("ATO", "CONNECT", 5000);
                 return true;
@@ -618,7 +618,7 @@ namespace Livewire318.Models
                 // Fewer than 11 tokens returns false and leaves the array untouched.
                 if (ResponseArray.Length >= 11)
                 {
-                    for (int i = 0; i < 10; i++)
+                    for (int i = 0; i < Constants.NumOfSensThresholds; i++)
                     {
                         double currentValue;
                         // A token that does not parse is logged and the method returns false.
@@ -976,7 +976,7 @@ namespace Livewire318.Models
             int Range;
             if (int.TryParse(DetectorParam, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out Range))
             {
-                if (Range >= 6 && Range <= 150)
+                if (Range >= Constants.FullRangeMinimumMetres && Range <= Constants.FullRangeMaximumMetres)
                     return Range;
                 else
                     throw new FormatException(String.Format("Invalid low range received from detector for output {0}", OutputNumber));
@@ -997,7 +997,7 @@ namespace Livewire318.Models
             int Range;
             if (int.TryParse(DetectorParam, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out Range))
             {
-                if (Range >= 6 && Range <= 150)
+                if (Range >= Constants.FullRangeMinimumMetres && Range <= Constants.FullRangeMaximumMetres)
                     return Range;
                 else
                     throw new FormatException(String.Format("Invalid high range received from detector for output {0}", OutputNumber));
@@ -1059,7 +1059,7 @@ namespace Livewire318.Models
             int SensVal;
             if (int.TryParse(DetectorParam, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out SensVal))
             {
-                if (SensVal >= 1 && SensVal <= 10)
+                if (SensVal >= Constants.MinSensValue && SensVal <= Constants.NumOfSensThresholds)
                     return SensVal;
                 else
                     throw new FormatException(String.Format("Invalid sensitivity received from detector for output {0}", OutputNumber));
