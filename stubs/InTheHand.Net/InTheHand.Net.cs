@@ -1,7 +1,7 @@
 /*
  * STAND-IN for the 32feet.NET 3.x Bluetooth library and for the PC's Bluetooth radio, which these
  * machines do not have (the served 32feet 4.x has another API). It holds only the members that
- * 004_ComsLibrary/src/ConnectionBluetooth.cs calls, in the namespaces that file imports.
+ * ComsLibrary/src/ConnectionBluetooth.cs calls, in the namespaces that file imports.
  *
  * The "radio" is a setting: the environment variable LIVEWIRE318_BLUETOOTH lists the devices in range as
  * ADDRESS=NAME@HOST:PORT separated by ';', e.g. 001BB0123456=WELNONEX-318-0001@127.0.0.1:5318. A device's

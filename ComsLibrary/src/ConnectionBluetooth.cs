@@ -182,9 +182,9 @@ namespace ComsLibrary
         }
         public override Connection BeginConnect(String Address)
         {
-            BluetoothAddress aaddr;
+            BluetoothAddress RemoteAddress;
             // An unparsable address returns null before any pairing is changed.
-            if (!BluetoothAddress.TryParse(Address, out aaddr))
+            if (!BluetoothAddress.TryParse(Address, out RemoteAddress))
                 return null;
 
             //Make sure we are not already paired first.
@@ -192,7 +192,7 @@ namespace ComsLibrary
             {
                 // Any existing pairing is removed first so the pair request below starts from an
                 // unpaired state; the exception raised when no pairing exists is ignored.
-                BluetoothSecurity.RemoveDevice(aaddr);
+                BluetoothSecurity.RemoveDevice(RemoteAddress);
             }
             catch { } //Remove will fail if not exisitng, ignore this.
 
@@ -214,10 +214,10 @@ namespace ComsLibrary
             {
                 //Pair device through code
                 //Generic bond password 1452 can be used in all robot cases
-                BluetoothSecurity.PairRequest(aaddr, "1452");
+                BluetoothSecurity.PairRequest(RemoteAddress, "1452");
 
                 //Asynchronous client connect
-                client.BeginConnect(aaddr, BluetoothService.SerialPort, new AsyncCallback(AsyncConnectFinished), this);
+                client.BeginConnect(RemoteAddress, BluetoothService.SerialPort, new AsyncCallback(AsyncConnectFinished), this);
 
 
             }
@@ -562,10 +562,10 @@ namespace ComsLibrary
                     //This address was already previously added and already updated
                     if (IsMacAddr(FoundName))
                     {
-                        BluetoothAddress Aaddress = BluetoothAddress.Parse(Address);
+                        BluetoothAddress RemoteAddress = BluetoothAddress.Parse(Address);
                         // GetRemoteMachineName queries the remote device, so this call blocks the
                         // event thread while the query runs.
-                        FoundName = client.GetRemoteMachineName(Aaddress);
+                        FoundName = client.GetRemoteMachineName(RemoteAddress);
                     }
 
                     Addresses[Address] = FoundName;
@@ -576,8 +576,8 @@ namespace ComsLibrary
 
                 if (IsMacAddr(FoundName))
                 {
-                    BluetoothAddress Aaddress = BluetoothAddress.Parse(Address);
-                    FoundName = client.GetRemoteMachineName(Aaddress);
+                    BluetoothAddress RemoteAddress = BluetoothAddress.Parse(Address);
+                    FoundName = client.GetRemoteMachineName(RemoteAddress);
 
                     // If the name still looks like a MAC, the device info is refreshed and
                     // updated, but FoundName keeps the MAC-like value, so a later pass through the
