@@ -465,7 +465,7 @@ namespace JalnoVia
             }
             else
             {
-                sliderZoom.Value = 00;
+                sliderZoom.Value = 0;
             }
         }
         #endregion
@@ -487,7 +487,7 @@ namespace JalnoVia
                     if (PageNumber > documentViewer.PageCount)
                     {
                         // keyed big number - peel off 0s to try to fit
-                        int NewPageNumber = (int)Math.Floor((double)(PageNumber / 10));
+                        int NewPageNumber = PageNumber / 10;
 
                         if (NewPageNumber > 0 && NewPageNumber <= documentViewer.PageCount)
                         {
@@ -798,8 +798,7 @@ namespace JalnoVia
         private void documentWriter_WritingProgressChanged(object sender, WritingProgressChangedEventArgs e)
         {
             // With 8 pages and e.Number of 2, this gives 100 / 8 * 2 = 25.
-            double ProgressValue = (100.0 / CurrentDocument.DocumentPaginator.PageCount) * e.Number;
-            ProgressWindow.ProgressValue = ProgressValue;
+            ProgressWindow.ProgressValue = (100.0 / CurrentDocument.DocumentPaginator.PageCount) * e.Number;
         }
 
         private void documentWriter_WritingCompleted(object sender, WritingCompletedEventArgs e)
