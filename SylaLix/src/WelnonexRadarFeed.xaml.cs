@@ -162,7 +162,7 @@ namespace SylaLix
                     Args[0] = BinNumber;
                     // As in the converter, g goes into the red channel and r into the green, so
                     // strength 20 gives (255, 102, 0).
-                    Args[1] = Color.FromRgb(System.Convert.ToByte(g), System.Convert.ToByte(r), System.Convert.ToByte(0));
+                    Args[1] = Color.FromRgb(System.Convert.ToByte(g), System.Convert.ToByte(r), 0);
                     // Result is object[] { BinNumber, Color }, unpacked by position in
                     // bw_RunWorkerCompleted.
                     e.Result = Args;

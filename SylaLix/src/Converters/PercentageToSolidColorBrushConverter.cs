@@ -48,7 +48,7 @@ namespace SylaLix.Converters
 
                     // g fills the red channel and r the green one, so 0 is red, 50 yellow and 100
                     // green. For example, 60 gives g = 255 - 51 = 204 and the brush (204, 255, 0).
-                    return new SolidColorBrush(Color.FromRgb(System.Convert.ToByte(g), System.Convert.ToByte(r), System.Convert.ToByte(0)));
+                    return new SolidColorBrush(Color.FromRgb(System.Convert.ToByte(g), System.Convert.ToByte(r), 0));
                 }
                 else
                 {
