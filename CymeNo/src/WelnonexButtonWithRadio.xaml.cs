@@ -123,7 +123,7 @@ namespace CymeNo
         {
             get
             {
-                return (object)this.GetValue(ClickedCommandParameterProperty);
+                return this.GetValue(ClickedCommandParameterProperty);
             }
             set
             {

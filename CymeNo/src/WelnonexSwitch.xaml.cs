@@ -14,7 +14,7 @@ namespace CymeNo
 {
     public partial class WelnonexSwitch : UserControl
     {
-        public static DependencyProperty IsClosedProperty = DependencyProperty.Register("IsClosed", typeof(Boolean), typeof(WelnonexSwitch), new PropertyMetadata(false, OnIsOpenPropertyChanged));
+        public static DependencyProperty IsClosedProperty = DependencyProperty.Register("IsClosed", typeof(Boolean), typeof(WelnonexSwitch), new PropertyMetadata(false, OnIsClosedPropertyChanged));
         public static DependencyProperty SwitchColourProperty = DependencyProperty.Register("SwitchColour", typeof(Brush), typeof(WelnonexSwitch), new PropertyMetadata(new SolidColorBrush(Color.FromRgb(0x58, 0x59, 0x5b))));
 
 
@@ -65,7 +65,7 @@ namespace CymeNo
         /// value is stored but no storyboard plays, so a value set in markup shows no transition at
         /// start-up.
         /// </summary>
-        private static void OnIsOpenPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnIsClosedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             WelnonexSwitch welnonexSwitch = (WelnonexSwitch)d;
             if (welnonexSwitch.IsLoaded == true)
