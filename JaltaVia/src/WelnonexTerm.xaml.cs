@@ -61,12 +61,12 @@ namespace JaltaVia
             InitializeComponent();
 
             // seems messy, but this is how you add an event handler at runtime
-            System.Windows.Threading.DispatcherTimer dt = new System.Windows.Threading.DispatcherTimer();
+            System.Windows.Threading.DispatcherTimer ScrollTimer = new System.Windows.Threading.DispatcherTimer();
             // The timer ticks on the dispatcher of the thread that created the control, so the
             // tick can touch richTextBoxMain directly. A flagged scroll waits at most about 500
             // ms.
-            dt.Interval = new System.TimeSpan(0, 0, 0, 0, 500);    // every 500ms
-            dt.Tick += (object sender, EventArgs e) =>
+            ScrollTimer.Interval = new System.TimeSpan(0, 0, 0, 0, 500);    // every 500ms
+            ScrollTimer.Tick += (object sender, EventArgs e) =>
             {
                 if (ScrollRequired)
                 {
@@ -74,11 +74,11 @@ namespace JaltaVia
                     richTextBoxMain.ScrollToEnd();
                 }
             };
-            dt.Start();
+            ScrollTimer.Start();
             // The timer runs only while the control is in a window, so an unloaded control is
             // not kept alive by it.
-            Unloaded += (object sender, RoutedEventArgs e) => dt.Stop();
-            Loaded += (object sender, RoutedEventArgs e) => dt.Start();
+            Unloaded += (object sender, RoutedEventArgs e) => ScrollTimer.Stop();
+            Loaded += (object sender, RoutedEventArgs e) => ScrollTimer.Start();
 
             // we must create the terminal data observable collection at run-time
             TerminalData = new ObservableCollection<TerminalLine>();
@@ -463,11 +463,11 @@ namespace JaltaVia
         {
             // A replacement built from plain text is a response line, so it takes the response
             // colour.
-            TerminalLine newLine = new TerminalLine();
-            newLine.Text = NewLine;
-            newLine.IsCommand = false;
+            TerminalLine ReplacementLine = new TerminalLine();
+            ReplacementLine.Text = NewLine;
+            ReplacementLine.IsCommand = false;
 
-            return ReplaceLine(OldLine, newLine);
+            return ReplaceLine(OldLine, ReplacementLine);
         }
         public bool ReplaceLine(string OldLine, TerminalLine NewLine)
         {
